@@ -1,0 +1,514 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using D;
+using H;
+
+namespace Solitaire
+{
+    /// <summary>
+    /// Ten piles in two columns of five: indices 0 to 4 on the left, 5 to 9 on the right.
+    /// </summary>
+    public class SolitaireForm : SolitaireBase
+    {
+        /// <summary>
+        /// Pile that gets the next card during the opening deal, cycling 0 to 9.
+        /// </summary>
+        private int nextPile;
+        private int completedRuns;
+        private ControlEventHandler controlRemovedHandler;
+
+        public SolitaireForm(GameData[] data, int b, Module module)
+            : base(data, b, module)
+        {
+        }
+
+        private void UpdateUndoButton()
+        {
+            SolitaireBase.T(3, (this.j.Count > 0));
+        }
+
+        protected override void SetIdleState()
+        {
+            this.t = GameEngine.GameStateFlags.I;
+        }
+
+        protected override void ShowOptionPanel()
+        {
+            this.t = (GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.K);
+            OptionPanel.ImageFactory factory = new OptionPanel.ImageFactory(GameEngine.ResourceManager.D);
+            OptionPanel panel;
+
+            panel = new OptionPanel(factory, this.W((short)1), this.W((short)2), this.W((short)3));
+            panel.Disposed += OnOptionPanelDisposed;
+            // Kept in a field so the same handler can be detached when the panel is disposed.
+            controlRemovedHandler = new ControlEventHandler(OnControlRemoved);
+            this.ControlRemoved += controlRemovedHandler;
+            Controls.Add(panel);
+        }
+
+        protected override void DealCards()
+        {
+            if (this.J != null)
+            {
+                this.J.V();
+                this.J = null;
+            }
+
+            // Piles listed in i that now hold cards are dropped from the list. If any listed pile
+            // is still empty, the deal is refused and message 4 is shown.
+            if (this.i.Count > 0)
+            {
+                ArrayList filled = new ArrayList();
+
+                foreach (int pileIndex in this.i)
+                {
+                    if (((ArrayList)this.r[pileIndex]).Count != 0)
+                    {
+                        filled.Add(pileIndex);
+                    }
+                }
+
+                // Removal happens in a second loop because an ArrayList cannot change while it is
+                // being enumerated.
+                foreach (int pileIndex in filled)
+                {
+                    this.i.Remove(pileIndex);
+                }
+
+                if (this.i.Count > 0)
+                {
+                    this.w = this.W((short)4);
+                    return;
+                }
+            }
+
+            this.w = "";
+            // Moves made before a deal cannot be undone.
+            this.j.Clear();
+            this.i.Clear();
+            this.UpdateUndoButton();
+            foreach (CardPileBase pile in this.r)
+            {
+                // Passing the old count makes repainting start at the new card unless the reflow
+                // moved an earlier one.
+                int count = ((ArrayList)pile).Count;
+                pile.M_ = false;
+                pile.A(ref this.m, this.a, true);
+                ((CardPile)pile).ReflowCards(ref count);
+                pile.M_ = true;
+                RefreshPile(pile, count);
+                // A dealt card can complete a run.
+                this.RemoveCompletedRun(pile);
+            }
+
+            SolitaireBase.T(1, (((ArrayList)this.m).Count > 0));
+        }
+
+        /// <summary>
+        /// Removes a run when the top o.b cards have O = 1, 2, ... o.b from the top down with one
+        /// P. Afterwards it counts the run and calls W() on the newly exposed card if that card is
+        /// not N.
+        /// </summary>
+        private void RemoveCompletedRun(CardPileBase pile)
+        {
+            int index = ((ArrayList)pile).Count;
+            int suit;
+            if (index >= o.b && pile[--index].O == 1)
+            {
+                suit = pile[index].P;
+                for (int rank = 2; rank <= o.b; ++rank)
+                {
+                    if (pile[--index].O != rank || pile[index].P != suit || !pile[index].N)
+                    {
+                        return;
+                    }
+                }
+
+                index = ((ArrayList)pile).Count;
+                for (int removed = 0; removed < o.b; ++removed)
+                {
+                    ((ArrayList)pile).RemoveAt(--index);
+                }
+                ++completedRuns;
+                EffectPlayer.F();
+                // Short pause so the repaint from DoEvents shows before play continues.
+                Thread.Sleep(100);
+
+                index = ((ArrayList)pile).Count;
+                // On an emptied pile the index is -1, so RefreshPile repaints the whole pile and
+                // adds it to i.
+                RefreshPile(pile, --index);
+                if (index >= 0 && !pile[index].N)
+                {
+                    pile[index].W();
+                }
+                // A removed run cannot be restored by UndoMove, so the history is cleared.
+                this.j.Clear();
+                UpdateUndoButton();
+            }
+        }
+
+        private void OnOptionPanelDisposed(object sender, EventArgs e)
+        {
+            try
+            {
+                this.ControlRemoved -= controlRemovedHandler;
+                Card replacement;
+                int remaining;
+                // The suit reduction must happen before the deal below. Option 0 turns every card
+                // into P 1, option 1 maps P 2 to 1 and 3 to 4, and option 2 keeps all four.
+                switch (OptionPanel.GetSelectedIndex())
+                {
+                    case 0:
+                        foreach (Card card in (ArrayList)this.m)
+                        {
+                            if (card.P != 1)
+                            {
+                                replacement = new Card(1, card.O);
+                                card.R(replacement);
+                            }
+                        }
+                        break;
+                    case 1:
+                        foreach (Card card in (ArrayList)this.m)
+                        {
+                            switch (card.P)
+                            {
+                                case 2:
+                                    replacement = new Card(1, card.O);
+                                    card.R(replacement);
+                                    break;
+                                case 3:
+                                    replacement = new Card(4, card.O);
+                                    card.R(replacement);
+                                    break;
+                            }
+                        }
+                        break;
+                }
+
+                remaining = ((ArrayList)this.m).Count;
+                // Deals from index 103 down to 50, which is 54 cards spread round the ten piles.
+                // The third argument is true only for indices 59 to 50: the last ten cards, one
+                // per pile.
+                while (remaining-- != 50)
+                {
+                    this.i.Remove(this.nextPile);
+                    this.r[this.nextPile].A(ref this.m, remaining, remaining < 60);
+                    if (++this.nextPile == this.PileCount)
+                    {
+                        this.nextPile = 0;
+                    }
+                }
+
+                this.t = GameEngine.GameStateFlags.Q;
+                GameEngine.ResourceManager.B();
+                EffectPlayer.F();
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// A valid index repaints from that card to the column's right edge (248 or 496). Otherwise
+        /// the pile is treated as empty, repainted over 246 px and added to i. DoEvents paints at
+        /// once.
+        /// </summary>
+        private void RefreshPile(CardPileBase pile, int index) {
+            int pileIndex = this.E(pile);
+
+            if (index < ((ArrayList)pile).Count && index > -1) {
+                Rectangle area = pile[index].L;
+                area.Width = (pileIndex < 5 ? 248 : 496) - area.X;
+                this.i.Remove(pileIndex);
+                this.Invalidate(area);
+            }
+            else
+            {
+                this.i.Add(pileIndex);
+                this.Invalidate(new Rectangle(pile.GetCardPoint(0),
+                    new Size(246, this.q)));
+            }
+            Application.DoEvents();
+        }
+
+        protected override bool CanUndo
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        private void CheckGameWon()
+        {
+            // Eight completed runs win the game.
+            if(this.completedRuns == 8){
+                Invalidate(CardPile.GetBounds(this.r[(int)this.i[this.PileCount - 1]]));
+                Invalidate(CardPile.GetBounds(this.r[(int)this.i[this.PileCount - 2]]));
+                this.j.Clear();
+                this.UpdateUndoButton();
+                this.n = true;
+                this.w = W((short)5);
+            }
+        }
+
+        protected override void InitializeLayout()
+        {
+            AppConfig.a = true;
+            base.InitializeLayout();
+
+            int left = 2, pileIndex = 0;
+            this.i.Clear();
+            // A completed run is 13 cards.
+            this.o.b = 13;
+
+            bool rightSide = false;
+            for (int column = 0; column < 2; ++column)
+            {
+                int top = 7;
+                for (int row = 0; row < 5; ++row)
+                {
+                    CardPileBase pile = new CardPile(rightSide);
+                    pile.E(new Point(left, top), 1, 15, 0);
+                    this.r[pileIndex] = pile;
+                    this.i.Add(pileIndex++);
+                    top += q + 7;
+                }
+
+                // The second column starts at 248, matching the 248 and 496 edges used by CardPile
+                // and RefreshPile.
+                left += 248;
+                rightSide = true;
+            }
+
+            // The stock sits at x 496, right of both columns.
+            this.m.E(new Point(496, 0), this.o.b, 0, 0);
+            // Set after base layout so that p and q are known.
+            CardPile.CardWidth = p;
+            CardPile.CardHeight = q;
+        }
+
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+
+            if (this.Parent != null)
+            {
+                k.Location = new Point(0, this.Height - (k.Height << 1));
+                l.c = Rectangle.Empty;
+            }
+        }
+
+        protected override void SetReadyState()
+        {
+            SolitaireBase.T(1, true);
+            this.t = GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.W;
+        }
+
+        private void OnControlRemoved(object sender, ControlEventArgs e)
+        {
+            if (this.Controls.Count == 1 && this.Controls[0].GetType().Equals(typeof(OptionPanel)))
+            {
+                MainForm.i.Visible = true;
+                foreach (ToolBarButton button in MainForm.i.Buttons)
+                {
+                    button.Visible = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Each move is four entries pushed as flag, source, target and index, then popped in
+        /// reverse. entry[0] is the index in the target, entry[1] the target, entry[2] the source
+        /// and entry[3] the flag. When the flag is set, the source's top card gets W() again before
+        /// the cards move back.
+        /// </summary>
+        protected override void UndoMove()
+        {
+            int last = this.j.Count;
+            if (last-- != 0)
+            {
+                int[] entry = new int[4];
+                for (int i = 0; i < 4; ++i)
+                {
+                    entry[i] = (int)this.j[last];
+                    this.j.RemoveAt(last--);
+                }
+
+                int movedToIndex = entry[1];
+                CardPileBase movedTo = this.r[movedToIndex], movedFrom = this.r[entry[2]];
+                if (entry[3] > 0)
+                {
+                    movedFrom[((ArrayList)movedFrom).Count - 1].W();
+                }
+                MoveCards(movedTo, movedFrom, entry[0]);
+            }
+            UpdateUndoButton();
+        }
+
+        /// <summary>
+        /// Clicking an empty pile moves the J run there. Otherwise the first pile that reports a
+        /// hit ends the scan.
+        /// </summary>
+        protected override void HandleMouseDown(int x, int y)
+        {
+            for (int index = 0; index < this.PileCount; ++index)
+            {
+                CardPileBase pile = this.r[index];
+                if (((ArrayList)pile).Count == 0)
+                {
+                    if (CardPile.GetBounds(pile).Contains(x, y))
+                    {
+                        if (this.J != null)
+                        {
+                            MoveSelectionTo(ref pile);
+                            this.i.Remove(index);
+                        }
+                        break;
+                    }
+                }
+                else
+                {
+                    int hit = pile.DetachRun(x, y);
+                    if (hit-- != 0)
+                    {
+                        return;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps the middle half of each buffer. For an 8-byte array, the 4 bytes from offset 2 are
+        /// written. GetBuffer returns the whole internal array, which can be longer than the bytes
+        /// written.
+        /// </summary>
+        protected override object CombineBuffers(object first, object second)
+        {
+            MemoryStream stream = new MemoryStream();
+            int length = ((byte[])first).Length >> 1;
+            stream.Write((byte[])first, length >> 1, length);
+            length = ((byte[])second).Length >> 1;
+            stream.Write((byte[])second, length >> 1, length);
+            return stream.GetBuffer();
+        }
+
+        /// <summary>
+        /// Returns false when the drop was handled. Only the top card of a pile accepts a drop,
+        /// either directly or through a card with the wanted O further down J's own run.
+        /// </summary>
+        protected override bool TryDropCard(Card target)
+        {
+            this.w = "";
+            if (this.J != null) {
+                CardPileBase targetPile = target.C;
+                bool sameSuit = target.P == this.J.P;
+                Card moving = this.J;
+                if (((ArrayList)targetPile).IndexOf(target) == ((ArrayList)targetPile).Count - 1) {
+                    if (target.O - 1 == this.J.O || ((CardPile)this.J.C).TryAttachCard(target.O - 1, ref moving))
+                    {
+                        if (moving != this.J)
+                        {
+                            this.J.T();
+                            // The old J sat in narrow spacing, so only a 2 px strip needs
+                            // repainting.
+                            this.Invalidate(new Rectangle(
+                                this.J.K,
+                                new Size(2, q)));
+                            this.J = moving;
+                            this.J.T();
+                        }
+                        MoveSelectionTo(ref targetPile);
+                        if (sameSuit)
+                        {
+                            RemoveCompletedRun(targetPile);
+                        }
+                        CheckGameWon();
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
+        private void MoveSelectionTo(ref CardPileBase target)
+        {
+            CardPileBase source = this.J.C;
+            this.J.T();
+            int index = ((ArrayList)source).IndexOf(this.J);
+            MoveCards(source, target, index);
+            if (index == 0)
+            {
+                // Flag 1 records that W() was called on the card under the moved run, so undo can
+                // call it again.
+                this.j.Add(0);
+            }
+            else if (!source[--index].N)
+            {
+                source[index].W();
+                this.j.Add(1);
+            }
+            else
+            {
+                this.j.Add(0);
+            }
+            this.j.Add(this.E(source));
+            this.j.Add(this.E(target));
+            // Recorded after the move, so this is J's index in the target pile.
+            this.j.Add(((ArrayList)target).IndexOf(this.J));
+            this.J = null;
+            this.UpdateUndoButton();
+        }
+
+        private void MoveCards(CardPileBase source, CardPileBase target, int index)
+        {
+            source.M_ = target.M_ = false;
+            // Saved before the move so the target is reflowed and repainted from its first new
+            // card.
+            int targetCount = ((ArrayList)target).Count;
+            for (int remaining = ((ArrayList)source).Count - index; remaining > 0; --remaining)
+            {
+                // A is called once for each card from index to the top.
+                target.A(ref source, index, true);
+            }
+
+            int resumeIndex;
+            ((CardPile)source).FindResumeIndex(out resumeIndex);
+            source.M_ = true;
+            this.RefreshPile(source, resumeIndex);
+
+            ((CardPile)target).ReflowCards(ref targetCount);
+            target.M_ = true;
+            this.RefreshPile(target, targetCount);
+        }
+
+        protected override ArrayList InitialPiles
+        {
+            get
+            {
+                ArrayList piles = base.InitialPiles;
+                ((ArrayList)piles[0])[0] = (int)104;
+                return piles;
+            }
+        }
+
+        protected override void OnBoardReset()
+        {
+        }
+
+        protected override int PileCount
+        {
+            get
+            {
+                return 10;
+            }
+        }
+    }
+}
