@@ -125,7 +125,7 @@ namespace Solitaire
                     // Number of full gaps to narrow: the overshoot divided by the h - 2 saved per
                     // gap, plus one. For example, an overshoot of 30 px with 13 px saved per gap
                     // gives 30 / 13 + 1 = 3.
-                    step = ((previous.X + CardPile.CardWidth - (this.rightSide ? 494 : 248) - 2) / ((int)h - 2)) + 1;
+                    step = ((previous.X + CardPile.CardWidth - ((this.rightSide ? 496 : 248) - 2)) / ((int)h - 2)) + 1;
                     previous = this.GetCardPoint(0);
                     for (int i = 1; i < this.Count; ++i)
                     {

@@ -1,0 +1,159 @@
+using System.Drawing;
+
+namespace D
+{
+    /// <summary>
+    /// One card: suit P (1 to 4), rank O (1 ace to 13 king), face up when N. It reaches its board
+    /// through the pile C that holds it.
+    /// </summary>
+    public class Card
+    {
+        public enum ColorKey { Y, Z, j, k }
+
+        private static readonly Font rankFont = new Font(FontFamily.GenericSansSerif, 7);
+        public int O;
+        public int P;
+        public bool N;
+        public CardPileBase C;
+        private bool selected;
+
+        public Card(int suit, int rank)
+        {
+            P = suit;
+            O = rank;
+        }
+
+        public Point K { get; set; }
+
+        public Rectangle L
+        {
+            get { return new Rectangle(K, new Size(C.Board.p, C.Board.q)); }
+        }
+
+        /// <summary>
+        /// The palette: Y panel background, Z text, j borders, k check box fill.
+        /// </summary>
+        public static Color B(ColorKey key)
+        {
+            switch (key)
+            {
+                case ColorKey.Y:
+                    return Color.FromArgb(240, 236, 210);
+                case ColorKey.Z:
+                    return Color.Black;
+                case ColorKey.j:
+                    return Color.DarkGreen;
+                default:
+                    return Color.White;
+            }
+        }
+
+        /// <summary>
+        /// Turns the card over.
+        /// </summary>
+        public void W()
+        {
+            N = !N;
+            Repaint();
+        }
+
+        /// <summary>
+        /// Toggles the selection highlight.
+        /// </summary>
+        public void T()
+        {
+            selected = !selected;
+            Repaint();
+        }
+
+        /// <summary>
+        /// Clears the selection highlight.
+        /// </summary>
+        public void V()
+        {
+            selected = false;
+            Repaint();
+        }
+
+        /// <summary>
+        /// Picks the card when the board has no selected card; a selected card is left alone.
+        /// </summary>
+        public void X(CardPileBase pile)
+        {
+            if (pile.Board.J == null)
+            {
+                pile.Board.J = this;
+                T();
+            }
+        }
+
+        /// <summary>
+        /// Takes the other card's suit and rank in place.
+        /// </summary>
+        public void R(Card other)
+        {
+            P = other.P;
+            O = other.O;
+        }
+
+        /// <summary>
+        /// Suits 1 and 2 are black, 3 and 4 red; each suit has its own plain shape.
+        /// </summary>
+        public static void DrawSuit(Graphics graphics, int suit, Rectangle area)
+        {
+            int left = area.Left, top = area.Top, right = area.Right, bottom = area.Bottom;
+            int middleX = left + area.Width / 2, middleY = top + area.Height / 2;
+            using (Brush brush = new SolidBrush(suit < 3 ? Color.Black : Color.Red))
+            {
+                switch (suit)
+                {
+                    case 1:
+                        graphics.FillPolygon(brush, new Point[] {
+                            new Point(middleX, top), new Point(right, bottom), new Point(left, bottom) });
+                        break;
+                    case 2:
+                        graphics.FillEllipse(brush, area);
+                        break;
+                    case 3:
+                        graphics.FillPolygon(brush, new Point[] { new Point(middleX, top),
+                            new Point(right, middleY), new Point(middleX, bottom), new Point(left, middleY) });
+                        break;
+                    default:
+                        graphics.FillPolygon(brush, new Point[] {
+                            new Point(left, top), new Point(right, top), new Point(middleX, bottom) });
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Face down: a plain back. Face up: rank and suit in the left strip.
+        /// </summary>
+        public void Draw(Graphics graphics)
+        {
+            Rectangle bounds = L;
+            bounds.Width -= 1;
+            bounds.Height -= 1;
+            if (!N)
+            {
+                graphics.FillRectangle(Brushes.SteelBlue, bounds);
+                graphics.DrawRectangle(Pens.White, bounds);
+                return;
+            }
+
+            graphics.FillRectangle(selected ? Brushes.LightSkyBlue : Brushes.White, bounds);
+            graphics.DrawRectangle(Pens.Black, bounds);
+            string rank = O == 1 ? "A" : O > 10 ? "JQK"[O - 11].ToString() : O.ToString();
+            using (Brush brush = new SolidBrush(P < 3 ? Color.Black : Color.Red))
+            {
+                graphics.DrawString(rank, rankFont, brush, K.X, K.Y + 2);
+            }
+            DrawSuit(graphics, P, new Rectangle(K.X + 2, K.Y + 16, 10, 11));
+        }
+
+        private void Repaint()
+        {
+            C.Board.Invalidate(L);
+        }
+    }
+}

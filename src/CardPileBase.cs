@@ -1,0 +1,106 @@
+using System.Collections;
+using System.Drawing;
+
+namespace D
+{
+    /// <summary>
+    /// A pile of cards on a board. E places it; later cards are offset from the first.
+    /// </summary>
+    public class CardPileBase : ArrayList
+    {
+        /// <summary>
+        /// The horizontal gap after a card.
+        /// </summary>
+        public float h;
+        public SolitaireBase Board;
+        private bool painted = true;
+        private Point location;
+        private int cardsPerStep = 1;
+        private int verticalOffset;
+
+        /// <summary>
+        /// While false the board does not paint this pile. Turned back on, it repaints the pile's
+        /// row: Mono repaints the bounding box of all that was invalidated, which can wipe a pile
+        /// that was off at the time.
+        /// </summary>
+        public bool M_
+        {
+            get { return painted; }
+            set
+            {
+                painted = value;
+                if (value)
+                {
+                    Board.Invalidate(new Rectangle(GetCardPoint(0), new Size(Board.Width, Board.q)));
+                }
+            }
+        }
+
+        public new Card this[int index]
+        {
+            get { return (Card)base[index]; }
+        }
+
+        /// <summary>
+        /// Places the first card's corner; every cardsPerStep cards the next ones move by the
+        /// offsets.
+        /// </summary>
+        public void E(Point location, int cardsPerStep, int horizontalOffset, int verticalOffset)
+        {
+            this.location = location;
+            this.cardsPerStep = cardsPerStep;
+            this.h = horizontalOffset;
+            this.verticalOffset = verticalOffset;
+        }
+
+        public virtual Point GetCardPoint(int index)
+        {
+            int step = index / cardsPerStep;
+            return new Point(location.X + step * (int)h, location.Y + step * verticalOffset);
+        }
+
+        /// <summary>
+        /// Returns index + 1 when that card holds the point, else 0.
+        /// </summary>
+        public virtual int HitTestIndex(int x, int y, int index)
+        {
+            return this[index].L.Contains(x, y) ? index + 1 : 0;
+        }
+
+        /// <summary>
+        /// The 1-based index of the topmost card under the point, 0 for a miss.
+        /// </summary>
+        public int FindTopmostHit(int x, int y)
+        {
+            for (int index = Count - 1; index >= 0; --index)
+            {
+                int hit = HitTestIndex(x, y, index);
+                if (hit != 0)
+                {
+                    return hit;
+                }
+            }
+            return 0;
+        }
+
+        public virtual int DetachRun(int x, int y)
+        {
+            return FindTopmostHit(x, y);
+        }
+
+        /// <summary>
+        /// Moves source[index] to the top of this pile, face up or down, and repaints both places.
+        /// </summary>
+        public void A(ref CardPileBase source, int index, bool faceUp)
+        {
+            Card card = source[index];
+            Board.Invalidate(card.L);
+            source.RemoveAt(index);
+            Add(card);
+            card.N = faceUp;
+            card.C = this;
+            card.K = GetCardPoint(Count - 1);
+            Board.Invalidate(card.L);
+        }
+    }
+}

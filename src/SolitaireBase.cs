@@ -1,0 +1,249 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using H;
+
+namespace D
+{
+    /// <summary>
+    /// The board: its piles r, the stock m, the selected card J, painting and mouse-down. The game
+    /// supplies the layout and the rules.
+    /// </summary>
+    public abstract class SolitaireBase : Control
+    {
+        protected CardPileBase[] r;
+        protected CardPileBase m = new CardPileBase();
+        /// <summary>
+        /// Indices of the empty piles.
+        /// </summary>
+        protected ArrayList i = new ArrayList();
+        /// <summary>
+        /// The undo history, four ints a move.
+        /// </summary>
+        protected ArrayList j = new ArrayList();
+        protected internal Card J;
+        protected GameEngine.GameStateFlags t;
+        /// <summary>
+        /// Set when the game is won.
+        /// </summary>
+        protected bool n;
+        protected GameData o;
+        protected GameData l = new GameData();
+        protected internal int p;
+        protected internal int q;
+        /// <summary>
+        /// The status line.
+        /// </summary>
+        protected Control k = new Label();
+
+        protected SolitaireBase(GameData[] data, int b, Module module)
+        {
+            o = data[b];
+            DoubleBuffered = true;
+            BackColor = Color.Green;
+            k.Size = new Size(496, 20);
+            k.ForeColor = Color.White;
+            Controls.Add(k);
+            SetIdleState();
+
+            r = new CardPileBase[PileCount];
+            InitializeLayout();
+            m.Board = this;
+            foreach (CardPileBase pile in r)
+            {
+                pile.Board = this;
+            }
+
+            int count = (int)((ArrayList)InitialPiles[0])[0];
+            for (int card = 0; card < count; ++card)
+            {
+                m.Add(new Card(card / 13 % 4 + 1, card % 13 + 1));
+                m[card].C = m;
+                m[card].K = m.GetCardPoint(card);
+            }
+            Shuffle();
+            OnBoardReset();
+        }
+
+        /// <summary>
+        /// The index in m of the stock's top card.
+        /// </summary>
+        protected int a
+        {
+            get { return m.Count - 1; }
+        }
+
+        /// <summary>
+        /// The status message.
+        /// </summary>
+        protected string w
+        {
+            get { return k.Text; }
+            set { k.Text = value; }
+        }
+
+        protected abstract int PileCount { get; }
+
+        protected abstract bool CanUndo { get; }
+
+        /// <summary>
+        /// Item 0 is a list whose item 0 is the number of cards in the stock.
+        /// </summary>
+        protected virtual ArrayList InitialPiles
+        {
+            get { return new ArrayList { new ArrayList { 52 } }; }
+        }
+
+        /// <summary>
+        /// Enables or disables the toolbar's button 1 (Deal) or 3 (Undo).
+        /// </summary>
+        public static void T(int button, bool enabled)
+        {
+            MainForm.i.Buttons[button].Enabled = enabled;
+        }
+
+        /// <summary>
+        /// The toolbar's Deal (1) and Undo (3) buttons.
+        /// </summary>
+        public void OnToolBarButton(int button)
+        {
+            if (button == 1 && t == GameEngine.GameStateFlags.Q)
+            {
+                DealCards();
+            }
+            else if (button == 3 && CanUndo)
+            {
+                UndoMove();
+            }
+        }
+
+        /// <summary>
+        /// The text behind a number; the game's strings stay hidden, so it is the number itself.
+        /// </summary>
+        public string W(short number)
+        {
+            return number.ToString();
+        }
+
+        public int E(CardPileBase pile)
+        {
+            return Array.IndexOf(r, pile);
+        }
+
+        protected virtual void InitializeLayout()
+        {
+            p = 71;
+            q = 96;
+        }
+
+        protected abstract object CombineBuffers(object first, object second);
+
+        protected abstract void OnBoardReset();
+
+        protected abstract void SetIdleState();
+
+        protected abstract void SetReadyState();
+
+        protected abstract void ShowOptionPanel();
+
+        /// <summary>
+        /// Returns false when the drop was made, true when it was refused.
+        /// </summary>
+        protected abstract bool TryDropCard(Card target);
+
+        protected abstract void HandleMouseDown(int x, int y);
+
+        protected abstract void DealCards();
+
+        protected abstract void UndoMove();
+
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            if (Parent != null)
+            {
+                SetReadyState();
+                ShowOptionPanel();
+            }
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            if (t != GameEngine.GameStateFlags.Q || n)
+            {
+                return;
+            }
+            if (J != null)
+            {
+                foreach (CardPileBase pile in r)
+                {
+                    int hit = pile.FindTopmostHit(e.X, e.Y);
+                    if (hit != 0)
+                    {
+                        if (TryDropCard(pile[hit - 1]))
+                        {
+                            J.V();
+                            J = null;
+                        }
+                        return;
+                    }
+                }
+            }
+            HandleMouseDown(e.X, e.Y);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            foreach (CardPileBase pile in r)
+            {
+                PaintPile(e, pile);
+            }
+            PaintPile(e, m);
+        }
+
+        private void PaintPile(PaintEventArgs e, CardPileBase pile)
+        {
+            if (!pile.M_)
+            {
+                return;
+            }
+            if (pile.Count == 0)
+            {
+                e.Graphics.DrawRectangle(Pens.LightGreen, new Rectangle(pile.GetCardPoint(0), new Size(p - 1, q - 1)));
+            }
+            foreach (Card card in pile)
+            {
+                if (card.L.IntersectsWith(e.ClipRectangle))
+                {
+                    card.Draw(e.Graphics);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Shuffles the stock with a seed made from a new Guid's bytes and the clock's.
+        /// </summary>
+        private void Shuffle()
+        {
+            byte[] bytes = (byte[])CombineBuffers(Guid.NewGuid().ToByteArray(),
+                BitConverter.GetBytes(DateTime.Now.Ticks));
+            int seed = 0;
+            foreach (byte value in bytes)
+            {
+                seed = seed * 31 + value;
+            }
+            Random random = new Random(seed);
+            for (int index = m.Count - 1; index > 0; --index)
+            {
+                int other = random.Next(index + 1);
+                object card = m[index];
+                ((ArrayList)m)[index] = m[other];
+                ((ArrayList)m)[other] = card;
+            }
+        }
+    }
+}
