@@ -16,6 +16,7 @@ namespace D
         public bool N;
         public CardPileBase C;
         private bool selected;
+        private Point location;
 
         public Card(int suit, int rank)
         {
@@ -23,7 +24,22 @@ namespace D
             O = rank;
         }
 
-        public Point K { get; set; }
+        /// <summary>
+        /// The top-left corner; setting it repaints where the card was and where it goes.
+        /// </summary>
+        public Point K
+        {
+            get
+            {
+                return location;
+            }
+            set
+            {
+                Repaint();
+                location = value;
+                Repaint();
+            }
+        }
 
         public Rectangle L
         {

@@ -89,18 +89,17 @@ namespace D
         }
 
         /// <summary>
-        /// Moves source[index] to the top of this pile, face up or down, and repaints both places.
+        /// Moves source[index] to the top of this pile, face up or down; setting K repaints both
+        /// places.
         /// </summary>
         public void A(ref CardPileBase source, int index, bool faceUp)
         {
             Card card = source[index];
-            Board.Invalidate(card.L);
             source.RemoveAt(index);
             Add(card);
             card.N = faceUp;
             card.C = this;
             card.K = GetCardPoint(Count - 1);
-            Board.Invalidate(card.L);
         }
     }
 }
