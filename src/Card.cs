@@ -119,7 +119,7 @@ namespace D
         {
             int left = area.Left, top = area.Top, right = area.Right, bottom = area.Bottom;
             int middleX = left + area.Width / 2, middleY = top + area.Height / 2;
-            using (Brush brush = new SolidBrush(suit < 3 ? Color.Black : Color.Red))
+            using (Brush brush = new SolidBrush(SuitColor(suit)))
             {
                 switch (suit)
                 {
@@ -160,11 +160,16 @@ namespace D
             graphics.FillRectangle(selected ? Brushes.LightSkyBlue : Brushes.White, bounds);
             graphics.DrawRectangle(Pens.Black, bounds);
             string rank = O == 1 ? "A" : O > 10 ? "JQK"[O - 11].ToString() : O.ToString();
-            using (Brush brush = new SolidBrush(P < 3 ? Color.Black : Color.Red))
+            using (Brush brush = new SolidBrush(SuitColor(P)))
             {
                 graphics.DrawString(rank, rankFont, brush, K.X, K.Y + 2);
             }
             DrawSuit(graphics, P, new Rectangle(K.X + 2, K.Y + 16, 10, 11));
+        }
+
+        private static Color SuitColor(int suit)
+        {
+            return suit < 3 ? Color.Black : Color.Red;
         }
 
         private void Repaint()
