@@ -390,7 +390,7 @@ namespace Solitaire
                 return;
             }
 
-            if (last > 0 && this[last - 1].P != this[last].P && this[last - 1].O + 1 == this[last].O)
+            if (last > 0 && this[last - 1].P != this[last].P && this[last].O + 1 == this[last - 1].O)
             {
                 this.AlignToPrevious(last, (int)h);
                 this.resumeIndex = last - 1;

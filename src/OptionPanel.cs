@@ -155,6 +155,16 @@ namespace Solitaire
             this.Dispose();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing)
+            {
+                labelFont.Dispose();
+                closeButton.A.Dispose();
+            }
+        }
+
         private void PaintOptions(object sender, PaintEventArgs e)
         {
             using (BorderPainter painter = new BorderPainter(e.Graphics))

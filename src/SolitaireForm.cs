@@ -387,7 +387,6 @@ namespace Solitaire
 
         /// <summary>
         /// Keeps the middle half of each buffer. For an 8-byte array, the 4 bytes from offset 2 are
-        /// written. GetBuffer returns the whole internal array, which can be longer than the bytes
         /// written.
         /// </summary>
         protected override object CombineBuffers(object first, object second)
@@ -397,7 +396,7 @@ namespace Solitaire
             stream.Write((byte[])first, length >> 1, length);
             length = ((byte[])second).Length >> 1;
             stream.Write((byte[])second, length >> 1, length);
-            return stream.GetBuffer();
+            return stream.ToArray();
         }
 
         /// <summary>

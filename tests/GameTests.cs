@@ -183,6 +183,9 @@ namespace Solitaire.Tests
             Assert.All(cards, card => Assert.False(card.N));
             Assert.NotEqual(Enumerable.Range(0, 104).Select(card => card % 13 + 1), cards.Select(card => card.O));
             Assert.Equal(GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.K, Get(Board, "t"));
+            object seed = typeof(SolitaireForm).GetMethod("CombineBuffers", Members).Invoke(Board,
+                new object[] { new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 }, new byte[] { 8, 9, 10, 11, 12, 13, 14, 15 } });
+            Assert.Equal(new byte[] { 2, 3, 4, 5, 10, 11, 12, 13 }, seed);
         }
 
         [Fact]
