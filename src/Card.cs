@@ -3,31 +3,31 @@ using System.Drawing;
 namespace D
 {
     /// <summary>
-    /// One card: suit P (1 to 4), rank O (1 ace to 13 king), face up when N. It reaches its board
-    /// through the pile C that holds it.
+    /// One card: suit (1 to 4), rank (1 ace to 13 king), face up or down. It reaches its board
+    /// through the pile that holds it.
     /// </summary>
     public class Card
     {
         public enum ColorKey { Y, Z, j, k }
 
         private static readonly Font rankFont = new Font(FontFamily.GenericSansSerif, 7);
-        public int O;
-        public int P;
-        public bool N;
-        public CardPileBase C;
+        public int Rank;
+        public int Suit;
+        public bool FaceUp;
+        public CardPileBase Pile;
         private bool selected;
         private Point location;
 
         public Card(int suit, int rank)
         {
-            P = suit;
-            O = rank;
+            Suit = suit;
+            Rank = rank;
         }
 
         /// <summary>
         /// The top-left corner; setting it repaints where the card was and where it goes.
         /// </summary>
-        public Point K
+        public Point Location
         {
             get
             {
@@ -41,15 +41,15 @@ namespace D
             }
         }
 
-        public Rectangle L
+        public Rectangle Bounds
         {
-            get { return new Rectangle(K, new Size(C.Board.p, C.Board.q)); }
+            get { return new Rectangle(Location, new Size(Pile.Board.p, Pile.Board.q)); }
         }
 
         /// <summary>
         /// The palette: Y panel background, Z text, j borders, k check box fill.
         /// </summary>
-        public static Color B(ColorKey key)
+        public static Color GetColor(ColorKey key)
         {
             switch (key)
             {
@@ -67,16 +67,16 @@ namespace D
         /// <summary>
         /// Turns the card over.
         /// </summary>
-        public void W()
+        public void Flip()
         {
-            N = !N;
+            FaceUp = !FaceUp;
             Repaint();
         }
 
         /// <summary>
         /// Toggles the selection highlight.
         /// </summary>
-        public void T()
+        public void ToggleSelection()
         {
             selected = !selected;
             Repaint();
@@ -85,7 +85,7 @@ namespace D
         /// <summary>
         /// Clears the selection highlight.
         /// </summary>
-        public void V()
+        public void Deselect()
         {
             selected = false;
             Repaint();
@@ -94,22 +94,22 @@ namespace D
         /// <summary>
         /// Picks the card when the board has no selected card; a selected card is left alone.
         /// </summary>
-        public void X(CardPileBase pile)
+        public void Pick(CardPileBase pile)
         {
             if (pile.Board.J == null)
             {
                 pile.Board.J = this;
-                T();
+                ToggleSelection();
             }
         }
 
         /// <summary>
         /// Takes the other card's suit and rank in place.
         /// </summary>
-        public void R(Card other)
+        public void CopyFrom(Card other)
         {
-            P = other.P;
-            O = other.O;
+            Suit = other.Suit;
+            Rank = other.Rank;
         }
 
         /// <summary>
@@ -147,10 +147,10 @@ namespace D
         /// </summary>
         public void Draw(Graphics graphics)
         {
-            Rectangle bounds = L;
+            Rectangle bounds = Bounds;
             bounds.Width -= 1;
             bounds.Height -= 1;
-            if (!N)
+            if (!FaceUp)
             {
                 graphics.FillRectangle(Brushes.SteelBlue, bounds);
                 graphics.DrawRectangle(Pens.White, bounds);
@@ -159,12 +159,12 @@ namespace D
 
             graphics.FillRectangle(selected ? Brushes.LightSkyBlue : Brushes.White, bounds);
             graphics.DrawRectangle(Pens.Black, bounds);
-            string rank = O == 1 ? "A" : O > 10 ? "JQK"[O - 11].ToString() : O.ToString();
-            using (Brush brush = new SolidBrush(SuitColor(P)))
+            string rank = Rank == 1 ? "A" : Rank > 10 ? "JQK"[Rank - 11].ToString() : Rank.ToString();
+            using (Brush brush = new SolidBrush(SuitColor(Suit)))
             {
-                graphics.DrawString(rank, rankFont, brush, K.X, K.Y + 2);
+                graphics.DrawString(rank, rankFont, brush, Location.X, Location.Y + 2);
             }
-            DrawSuit(graphics, P, new Rectangle(K.X + 2, K.Y + 16, 10, 11));
+            DrawSuit(graphics, Suit, new Rectangle(Location.X + 2, Location.Y + 16, 10, 11));
         }
 
         private static Color SuitColor(int suit)
@@ -174,7 +174,7 @@ namespace D
 
         private void Repaint()
         {
-            C.Board.Invalidate(L);
+            Pile.Board.Invalidate(Bounds);
         }
     }
 }

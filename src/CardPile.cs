@@ -26,7 +26,7 @@ namespace Solitaire
 
         /// <summary>
         /// Recomputes card positions in a compressed pile. firstChanged receives the index of the
-        /// first N card when it comes in as -1, and can only be lowered by a card that actually
+        /// first face-up card when it comes in as -1, and can only be lowered by a card that actually
         /// moved.
         /// </summary>
         public void ReflowCards(ref int firstChanged)
@@ -41,18 +41,18 @@ namespace Solitaire
                 this.resumeIndex = 0;
                 for (int i = 0; i < this.Count; ++i)
                 {
-                    if (this[i].N)
+                    if (this[i].FaceUp)
                     {
                         if (firstChanged == -1)
                         {
                             firstChanged = i;
                         }
-                        // A card opens a new run when no run is open or when its O is not one
-                        // below the previous card's O. The opening card keeps the full offset h.
-                        if (rank == 0 || rank - 1 != this[i].O)
+                        // A card opens a new run when no run is open or when its rank is not one
+                        // below the previous card's rank. The opening card keeps the full offset h.
+                        if (rank == 0 || rank - 1 != this[i].Rank)
                         {
-                            rank = this[i].O;
-                            suit = this[i].P;
+                            rank = this[i].Rank;
+                            suit = this[i].Suit;
                             this.AlignToPrevious(i, (int)h, ref firstChanged, ref changed);
                             sameSuitRun = false;
                             step = 0;
@@ -64,15 +64,15 @@ namespace Solitaire
                             if (step == 0)
                             {
                                 this.AlignToPrevious(i, (int)h, ref firstChanged, ref changed);
-                                // A card not followed by the next lower O keeps full spacing and
+                                // A card not followed by the next lower rank keeps full spacing and
                                 // opens no run.
-                                if (i + 1 == this.Count || this[i + 1].O != rank - 1)
+                                if (i + 1 == this.Count || this[i + 1].Rank != rank - 1)
                                 {
                                     continue;
                                 }
-                                // Three cards in a row with the same P switch the rest of that run
+                                // Three cards in a row with the same suit switch the rest of that run
                                 // to 2 px spacing.
-                                if (suit == this[i].P && suit == this[i + 1].P)
+                                if (suit == this[i].Suit && suit == this[i + 1].Suit)
                                 {
                                     sameSuitRun = true;
                                 }
@@ -83,13 +83,13 @@ namespace Solitaire
                             }
                             else if (sameSuitRun)
                             {
-                                if (suit == this[i].P)
+                                if (suit == this[i].Suit)
                                 {
                                     this.AlignToPrevious(i, 2, ref firstChanged, ref changed);
                                 }
                                 else
                                 {
-                                    // A different P ends the run. Stepping i back makes this card
+                                    // A different suit ends the run. Stepping i back makes this card
                                     // be processed again as the start of a new run.
                                     rank = 0;
                                     --i;
@@ -97,8 +97,8 @@ namespace Solitaire
                             }
                             else
                             {
-                                suit = this[i].P;
-                                if (suit == this[i + 1].P)
+                                suit = this[i].Suit;
+                                if (suit == this[i + 1].Suit)
                                 {
                                     step = 0;
                                     this.AlignToPrevious(i, (int)h, ref firstChanged, ref changed);
@@ -118,7 +118,7 @@ namespace Solitaire
                 // Second pass: if the last card still crosses the edge, more full gaps are
                 // narrowed.
                 changed = false;
-                Point previous = this[this.Count - 1].K;
+                Point previous = this[this.Count - 1].Location;
                 if (this.IsOverflowing(previous))
                 {
                     this.overflowed = true;
@@ -129,7 +129,7 @@ namespace Solitaire
                     previous = this.GetCardPoint(0);
                     for (int i = 1; i < this.Count; ++i)
                     {
-                        Point current = this[i].K;
+                        Point current = this[i].Location;
                         // Gaps already at 2 px stay as they are. Only the first `step` wider gaps
                         // are narrowed.
                         if (current.X - previous.X != 2)
@@ -155,7 +155,7 @@ namespace Solitaire
         }
 
         /// <summary>
-        /// Sums the offsets of the earlier cards: h after an N card, 2 px otherwise. As a side
+        /// Sums the offsets of the earlier cards: h after a face-up card, 2 px otherwise. As a side
         /// effect, the first position found past the edge turns on compressed mode.
         /// </summary>
         public override Point GetCardPoint(int index)
@@ -165,7 +165,7 @@ namespace Solitaire
             {
                 for (int i = 1; i <= index; ++i)
                 {
-                    if (this[i - 1].N)
+                    if (this[i - 1].FaceUp)
                     {
                         point.Offset((int)h, 0);
                     }
@@ -186,7 +186,7 @@ namespace Solitaire
 
         /// <summary>
         /// Gives the index from which the caller repaints. It defaults to the last card. A pending
-        /// overflow forces a reflow, a stored resumeIndex takes precedence, and an N first card
+        /// overflow forces a reflow, a stored resumeIndex takes precedence, and a face-up first card
         /// means the whole pile.
         /// </summary>
         public void FindResumeIndex(out int index)
@@ -205,7 +205,7 @@ namespace Solitaire
                 this.resumeIndex = 0;
             }
 
-            if (this.Count > 0 && this[0].N)
+            if (this.Count > 0 && this[0].FaceUp)
             {
                 index = 0;
             }
@@ -213,13 +213,13 @@ namespace Solitaire
 
         /// <summary>
         /// Only in a compressed pile, and only when card is below the top. Walks down from the
-        /// second-to-last card along same-P cards whose O rises by one, looking for O == rank. A
-        /// hit replaces card. this[0] is never examined.
+        /// second-to-last card along face-up cards of card's suit whose rank rises by one, looking
+        /// for rank. A hit replaces card. this[0] is never examined.
         /// </summary>
         public bool TryAttachCard(int rank, ref Card card)
         {
-            int suit = card.P;
-            int index = this.Count - 1, expectedRank = this[index].O;
+            int suit = card.Suit;
+            int index = this.Count - 1, expectedRank = this[index].Rank;
 
             if (this.compressed)
             {
@@ -229,20 +229,20 @@ namespace Solitaire
                     {
                         Card candidate = this[index--];
 
-                        if (!candidate.N || candidate.P != suit)
+                        if (!candidate.FaceUp || candidate.Suit != suit)
                         {
                             break;
                         }
 
-                        if (candidate.O != ++expectedRank)
+                        if (candidate.Rank != ++expectedRank)
                         {
                             break;
                         }
 
-                        if (candidate.O == rank)
+                        if (candidate.Rank == rank)
                         {
                             card = candidate;
-                            card.X(this);
+                            card.Pick(this);
                             return true;
                         }
                     }
@@ -253,7 +253,7 @@ namespace Solitaire
 
         /// <summary>
         /// The base returns a 1-based hit index, 0 for a miss. The hit is refused unless the hit
-        /// card is N and every card above it has the same P with O one lower each step.
+        /// card is face up and every card above it has the same suit with a rank one lower each step.
         /// </summary>
         public override int DetachRun(int x, int y)
         {
@@ -261,22 +261,22 @@ namespace Solitaire
             if (hit != 0)
             {
                 Card card = this[hit - 1];
-                if (!card.N)
+                if (!card.FaceUp)
                 {
                     return 0;
                 }
                 if (hit != this.Count)
                 {
-                    int rank = card.O - 1, suit = card.P;
+                    int rank = card.Rank - 1, suit = card.Suit;
                     for (int i = hit; i < this.Count; ++i, --rank)
                     {
-                        if (this[i].O != rank || this[i].P != suit)
+                        if (this[i].Rank != rank || this[i].Suit != suit)
                         {
                             return 0;
                         }
                     }
                 }
-                card.X(this);
+                card.Pick(this);
             }
             return hit;
         }
@@ -286,7 +286,7 @@ namespace Solitaire
         /// </summary>
         public override int HitTestIndex(int x, int y, int index)
         {
-            if (this[index].L.Contains(x, y))
+            if (this[index].Bounds.Contains(x, y))
             {
                 return ++index;
             }
@@ -317,21 +317,21 @@ namespace Solitaire
         }
 
         /// <summary>
-        /// Returns whether the card moved. The first card, and any card after a non-N card, is left
+        /// Returns whether the card moved. The first card, and any card after a face-down card, is left
         /// untouched.
         /// </summary>
         private bool AlignToPrevious(int index, int offset)
         {
-            if (index == 0 || !this[index - 1].N)
+            if (index == 0 || !this[index - 1].FaceUp)
             {
                 return false;
             }
-            System.Drawing.Point point = this[index - 1].K;
+            System.Drawing.Point point = this[index - 1].Location;
             point.Offset(offset, 0);
-            bool moved = !this[index].K.Equals(point);
+            bool moved = !this[index].Location.Equals(point);
             if (moved)
             {
-                this[index].K = point;
+                this[index].Location = point;
             }
             return moved;
         }
@@ -352,7 +352,7 @@ namespace Solitaire
 
         /// <summary>
         /// After a removal the pile may fit again. In that case it leaves compressed mode, places
-        /// every N card at its natural position, and sets resumeIndex to the first N card.
+        /// every face-up card at its natural position, and sets resumeIndex to the first face-up card.
         /// </summary>
         private void OnCardRemoved(Card removed)
         {
@@ -369,9 +369,9 @@ namespace Solitaire
                 this.resumeIndex = 0;
                 foreach (Card card in this)
                 {
-                    if (card.N)
+                    if (card.FaceUp)
                     {
-                        card.K = this.GetCardPoint(position);
+                        card.Location = this.GetCardPoint(position);
                         if (this.resumeIndex == 0)
                         {
                             this.resumeIndex = this.IndexOf(card);
@@ -383,14 +383,14 @@ namespace Solitaire
             }
 
             int last = this.Count - 1;
-            // Only acts when the removed card's O is one below the new top card's and its P
+            // Only acts when the removed card's rank is one below the new top card's and its suit
             // differs. Then the top card is spread back to full spacing.
-            if (removed.O + 1 != this[last].O || removed.P == this[last].P)
+            if (removed.Rank + 1 != this[last].Rank || removed.Suit == this[last].Suit)
             {
                 return;
             }
 
-            if (last > 0 && this[last - 1].P != this[last].P && this[last].O + 1 == this[last - 1].O)
+            if (last > 0 && this[last - 1].Suit != this[last].Suit && this[last].Rank + 1 == this[last - 1].Rank)
             {
                 this.AlignToPrevious(last, (int)h);
                 this.resumeIndex = last - 1;
@@ -410,7 +410,7 @@ namespace Solitaire
         /// </summary>
         private void CheckRunEnd(int index, ref int rank)
         {
-            if ((index + 2 == this.Count) || this[index + 2].O != rank - 2)
+            if ((index + 2 == this.Count) || this[index + 2].Rank != rank - 2)
             {
                 rank = 0;
             }

@@ -64,7 +64,7 @@ namespace D
         /// </summary>
         public virtual int HitTestIndex(int x, int y, int index)
         {
-            return this[index].L.Contains(x, y) ? index + 1 : 0;
+            return this[index].Bounds.Contains(x, y) ? index + 1 : 0;
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace D
         }
 
         /// <summary>
-        /// Moves source[index] to the top of this pile, face up or down; setting K repaints both
+        /// Moves source[index] to the top of this pile, face up or down; setting Location repaints both
         /// places.
         /// </summary>
         public void A(ref CardPileBase source, int index, bool faceUp)
@@ -97,9 +97,9 @@ namespace D
             Card card = source[index];
             source.RemoveAt(index);
             Add(card);
-            card.N = faceUp;
-            card.C = this;
-            card.K = GetCardPoint(Count - 1);
+            card.FaceUp = faceUp;
+            card.Pile = this;
+            card.Location = GetCardPoint(Count - 1);
         }
     }
 }

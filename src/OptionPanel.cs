@@ -48,8 +48,8 @@ namespace Solitaire
         {
             Width = 300;
             Height = 150;
-            BackColor = Card.B(Card.ColorKey.Y);
-            ForeColor = Card.B(Card.ColorKey.Z);
+            BackColor = Card.GetColor(Card.ColorKey.Y);
+            ForeColor = Card.GetColor(Card.ColorKey.Z);
 
             closeButton = new ImageBox();
             System.Drawing.Bitmap closeImage;
@@ -92,7 +92,7 @@ namespace Solitaire
                 caption.Text = captions[row];
                 caption.Location = new System.Drawing.Point(
                     125, top);
-                caption.ForeColor = Card.B(Card.ColorKey.Z);
+                caption.ForeColor = Card.GetColor(Card.ColorKey.Z);
                 // Half the panel width minus 11: 150 - 11 = 139 px.
                 caption.Size = new System.Drawing.Size((this.Width >> 1) - 11, labelFont.Height);
                 caption.TextAlign = System.Drawing.ContentAlignment.TopLeft;
@@ -111,7 +111,7 @@ namespace Solitaire
             using (BorderPainter painter = new BorderPainter(e.Graphics))
             {
                 painter.B(new Rectangle(0, 0, this.Width - 1, this.Height - 1),
-                     Card.B(Card.ColorKey.j), BackColor, true);
+                     Card.GetColor(Card.ColorKey.j), BackColor, true);
             }
         }
 
@@ -171,7 +171,7 @@ namespace Solitaire
             {
                 for (int i = 0; i < 3; ++i)
                 {
-                    painter.B(checkBoxes[i], Card.B(Card.ColorKey.j), Card.B(Card.ColorKey.k), false);
+                    painter.B(checkBoxes[i], Card.GetColor(Card.ColorKey.j), Card.GetColor(Card.ColorKey.k), false);
                     if (SelectedOptions[i])
                     {
                         // The mark is drawn 2 px right of and 6 px above the box, so it overhangs

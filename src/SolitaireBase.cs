@@ -60,8 +60,8 @@ namespace D
             for (int card = 0; card < count; ++card)
             {
                 m.Add(new Card(card / 13 % 4 + 1, card % 13 + 1));
-                m[card].C = m;
-                m[card].K = m.GetCardPoint(card);
+                m[card].Pile = m;
+                m[card].Location = m.GetCardPoint(card);
             }
             Shuffle();
             OnBoardReset();
@@ -185,7 +185,7 @@ namespace D
                     {
                         if (TryDropCard(pile[hit - 1]))
                         {
-                            J.V();
+                            J.Deselect();
                             J = null;
                         }
                         return;
@@ -217,7 +217,7 @@ namespace D
             }
             foreach (Card card in pile)
             {
-                if (card.L.IntersectsWith(e.ClipRectangle))
+                if (card.Bounds.IntersectsWith(e.ClipRectangle))
                 {
                     card.Draw(e.Graphics);
                 }

@@ -55,7 +55,7 @@ namespace Solitaire
         {
             if (this.J != null)
             {
-                this.J.V();
+                this.J.Deselect();
                 this.J = null;
             }
 
@@ -110,20 +110,20 @@ namespace Solitaire
         }
 
         /// <summary>
-        /// Removes a run when the top o.b cards have O = 1, 2, ... o.b from the top down with one
-        /// P. Afterwards it counts the run and calls W() on the newly exposed card if that card is
-        /// not N.
+        /// Removes a run when the top o.b cards have ranks 1, 2, ... o.b from the top down with one
+        /// suit. Afterwards it counts the run and turns the newly exposed card over if that card is
+        /// face down.
         /// </summary>
         private void RemoveCompletedRun(CardPileBase pile)
         {
             int index = ((ArrayList)pile).Count;
             int suit;
-            if (index >= o.b && pile[--index].O == 1)
+            if (index >= o.b && pile[--index].Rank == 1)
             {
-                suit = pile[index].P;
+                suit = pile[index].Suit;
                 for (int rank = 2; rank <= o.b; ++rank)
                 {
-                    if (pile[--index].O != rank || pile[index].P != suit || !pile[index].N)
+                    if (pile[--index].Rank != rank || pile[index].Suit != suit || !pile[index].FaceUp)
                     {
                         return;
                     }
@@ -143,9 +143,9 @@ namespace Solitaire
                 // On an emptied pile the index is -1, so RefreshPile repaints the whole pile and
                 // adds it to i.
                 RefreshPile(pile, --index);
-                if (index >= 0 && !pile[index].N)
+                if (index >= 0 && !pile[index].FaceUp)
                 {
-                    pile[index].W();
+                    pile[index].Flip();
                 }
                 // A removed run cannot be restored by UndoMove, so the history is cleared.
                 this.j.Clear();
@@ -161,31 +161,31 @@ namespace Solitaire
                 Card replacement;
                 int remaining;
                 // The suit reduction must happen before the deal below. Option 0 turns every card
-                // into P 1, option 1 maps P 2 to 1 and 3 to 4, and option 2 keeps all four.
+                // into suit 1, option 1 maps suit 2 to 1 and 3 to 4, and option 2 keeps all four.
                 switch (OptionPanel.GetSelectedIndex())
                 {
                     case 0:
                         foreach (Card card in (ArrayList)this.m)
                         {
-                            if (card.P != 1)
+                            if (card.Suit != 1)
                             {
-                                replacement = new Card(1, card.O);
-                                card.R(replacement);
+                                replacement = new Card(1, card.Rank);
+                                card.CopyFrom(replacement);
                             }
                         }
                         break;
                     case 1:
                         foreach (Card card in (ArrayList)this.m)
                         {
-                            switch (card.P)
+                            switch (card.Suit)
                             {
                                 case 2:
-                                    replacement = new Card(1, card.O);
-                                    card.R(replacement);
+                                    replacement = new Card(1, card.Rank);
+                                    card.CopyFrom(replacement);
                                     break;
                                 case 3:
-                                    replacement = new Card(4, card.O);
-                                    card.R(replacement);
+                                    replacement = new Card(4, card.Rank);
+                                    card.CopyFrom(replacement);
                                     break;
                             }
                         }
@@ -224,7 +224,7 @@ namespace Solitaire
             int pileIndex = this.E(pile);
 
             if (index < ((ArrayList)pile).Count && index > -1) {
-                Rectangle area = pile[index].L;
+                Rectangle area = pile[index].Bounds;
                 area.Width = (pileIndex < 5 ? 248 : 496) - area.X;
                 this.i.Remove(pileIndex);
                 this.Invalidate(area);
@@ -327,7 +327,7 @@ namespace Solitaire
         /// <summary>
         /// Each move is four entries pushed as flag, source, target and index, then popped in
         /// reverse. entry[0] is the index in the target, entry[1] the target, entry[2] the source
-        /// and entry[3] the flag. When the flag is set, the source's top card gets W() again before
+        /// and entry[3] the flag. When the flag is set, the source's top card is turned over again before
         /// the cards move back.
         /// </summary>
         protected override void UndoMove()
@@ -346,7 +346,7 @@ namespace Solitaire
                 CardPileBase movedTo = this.r[movedToIndex], movedFrom = this.r[entry[2]];
                 if (entry[3] > 0)
                 {
-                    movedFrom[((ArrayList)movedFrom).Count - 1].W();
+                    movedFrom[((ArrayList)movedFrom).Count - 1].Flip();
                 }
                 MoveCards(movedTo, movedFrom, entry[0]);
             }
@@ -401,28 +401,28 @@ namespace Solitaire
 
         /// <summary>
         /// Returns false when the drop was handled. Only the top card of a pile accepts a drop,
-        /// either directly or through a card with the wanted O further down J's own run.
+        /// either directly or through a card with the wanted rank further down J's own run.
         /// </summary>
         protected override bool TryDropCard(Card target)
         {
             this.w = "";
             if (this.J != null) {
-                CardPileBase targetPile = target.C;
-                bool sameSuit = target.P == this.J.P;
+                CardPileBase targetPile = target.Pile;
+                bool sameSuit = target.Suit == this.J.Suit;
                 Card moving = this.J;
                 if (((ArrayList)targetPile).IndexOf(target) == ((ArrayList)targetPile).Count - 1) {
-                    if (target.O - 1 == this.J.O || ((CardPile)this.J.C).TryAttachCard(target.O - 1, ref moving))
+                    if (target.Rank - 1 == this.J.Rank || ((CardPile)this.J.Pile).TryAttachCard(target.Rank - 1, ref moving))
                     {
                         if (moving != this.J)
                         {
-                            this.J.T();
+                            this.J.ToggleSelection();
                             // The old J sat in narrow spacing, so only a 2 px strip needs
                             // repainting.
                             this.Invalidate(new Rectangle(
-                                this.J.K,
+                                this.J.Location,
                                 new Size(2, q)));
                             this.J = moving;
-                            this.J.T();
+                            this.J.ToggleSelection();
                         }
                         MoveSelectionTo(ref targetPile);
                         if (sameSuit)
@@ -439,19 +439,19 @@ namespace Solitaire
 
         private void MoveSelectionTo(ref CardPileBase target)
         {
-            CardPileBase source = this.J.C;
-            this.J.T();
+            CardPileBase source = this.J.Pile;
+            this.J.ToggleSelection();
             int index = ((ArrayList)source).IndexOf(this.J);
             MoveCards(source, target, index);
             if (index == 0)
             {
-                // Flag 1 records that W() was called on the card under the moved run, so undo can
-                // call it again.
+                // Flag 1 records that the card under the moved run was turned over, so undo can
+                // turn it back.
                 this.j.Add(0);
             }
-            else if (!source[--index].N)
+            else if (!source[--index].FaceUp)
             {
-                source[index].W();
+                source[index].Flip();
                 this.j.Add(1);
             }
             else

@@ -49,7 +49,7 @@ namespace Solitaire.Tests
 
         private static int[] Ranks(CardPileBase pile)
         {
-            return pile.Cast<Card>().Select(card => card.O).ToArray();
+            return pile.Cast<Card>().Select(card => card.Rank).ToArray();
         }
 
         private static string Run(int from, int to)
@@ -92,7 +92,7 @@ namespace Solitaire.Tests
 
         private void Click(Card card)
         {
-            Click(card.K.X + 1, card.K.Y + 40);
+            Click(card.Location.X + 1, card.Location.Y + 40);
         }
 
         private void ClickEmpty(int index)
@@ -117,7 +117,7 @@ namespace Solitaire.Tests
             foreach (string token in cards.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] parts = token.TrimStart('_').Split('.');
-                source.Add(new Card(int.Parse(parts[1]), int.Parse(parts[0])) { C = source });
+                source.Add(new Card(int.Parse(parts[1]), int.Parse(parts[0])) { Pile = source });
                 pile.A(ref source, 0, token[0] != '_');
             }
             int first = -1;
@@ -172,16 +172,16 @@ namespace Solitaire.Tests
             Card[] cards = Enumerable.Range(0, 10).SelectMany(index => Pile(index).Cast<Card>())
                 .Concat(Stock.Cast<Card>()).ToArray();
             Assert.Equal(104, cards.Length);
-            Assert.Equal(suits, cards.Select(card => card.P).Distinct().OrderBy(suit => suit));
+            Assert.Equal(suits, cards.Select(card => card.Suit).Distinct().OrderBy(suit => suit));
         }
 
         [Fact]
         public void NewBoardHoldsTwoShuffledDecksFaceDown()
         {
             Card[] cards = Stock.Cast<Card>().ToArray();
-            Assert.Equal(52, cards.GroupBy(card => card.P * 100 + card.O).Count(group => group.Count() == 2));
-            Assert.All(cards, card => Assert.False(card.N));
-            Assert.NotEqual(Enumerable.Range(0, 104).Select(card => card % 13 + 1), cards.Select(card => card.O));
+            Assert.Equal(52, cards.GroupBy(card => card.Suit * 100 + card.Rank).Count(group => group.Count() == 2));
+            Assert.All(cards, card => Assert.False(card.FaceUp));
+            Assert.NotEqual(Enumerable.Range(0, 104).Select(card => card % 13 + 1), cards.Select(card => card.Rank));
             Assert.Equal(GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.K, Get(Board, "t"));
             object seed = typeof(SolitaireForm).GetMethod("CombineBuffers", Members).Invoke(Board,
                 new object[] { new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 }, new byte[] { 8, 9, 10, 11, 12, 13, 14, 15 } });
@@ -193,10 +193,10 @@ namespace Solitaire.Tests
         {
             ClosePanel();
             Assert.Equal(new[] { 6, 6, 6, 6, 5, 5, 5, 5, 5, 5 }, Enumerable.Range(0, 10).Select(index => Pile(index).Count));
-            Assert.Equal(new[] { false, false, false, false, true }, Pile(5).Cast<Card>().Select(card => card.N));
-            Assert.Equal(new[] { 250, 252, 254, 256, 258 }, Pile(5).Cast<Card>().Select(card => card.K.X));
+            Assert.Equal(new[] { false, false, false, false, true }, Pile(5).Cast<Card>().Select(card => card.FaceUp));
+            Assert.Equal(new[] { 250, 252, 254, 256, 258 }, Pile(5).Cast<Card>().Select(card => card.Location.X));
             Assert.Equal(50, Stock.Count);
-            Assert.Equal(new Point(496, 0), Stock[49].K);
+            Assert.Equal(new Point(496, 0), Stock[49].Location);
         }
 
         [Fact]
@@ -227,7 +227,7 @@ namespace Solitaire.Tests
             Click(Pile(0)[1]);
             Click(Pile(1)[0]);
             Assert.Equal(new[] { 10, 9, 8 }, Ranks(Pile(1)));
-            Assert.True(Pile(0)[0].N);
+            Assert.True(Pile(0)[0].FaceUp);
             Assert.True(MainForm.i.Buttons[3].Enabled);
         }
 
@@ -243,7 +243,7 @@ namespace Solitaire.Tests
             Assert.Equal(new[] { 1, 0, 1, 1 }, ((ArrayList)Get(Board, "j")).Cast<int>());
             Press(3);
             Assert.Equal(new[] { 3, 9, 8 }, Ranks(Pile(0)));
-            Assert.False(Pile(0)[0].N);
+            Assert.False(Pile(0)[0].FaceUp);
             Assert.Equal(new[] { 10 }, Ranks(Pile(1)));
             Assert.False(MainForm.i.Buttons[3].Enabled);
         }
@@ -266,8 +266,8 @@ namespace Solitaire.Tests
             ClosePanel();
             Press(1);
             Assert.Equal(new[] { 7, 7, 7, 7, 6, 6, 6, 6, 6, 6 }, Enumerable.Range(0, 10).Select(index => Pile(index).Count));
-            Assert.True(Pile(9)[5].N);
-            Assert.Equal(273, Pile(9)[5].K.X);
+            Assert.True(Pile(9)[5].FaceUp);
+            Assert.Equal(273, Pile(9)[5].Location.X);
             for (int deal = 0; deal < 4; ++deal)
             {
                 Press(1);
@@ -298,7 +298,7 @@ namespace Solitaire.Tests
             Click(Pile(1)[0]);
             Click(Pile(0)[12]);
             Assert.Equal(new[] { 5 }, Ranks(Pile(0)));
-            Assert.True(Pile(0)[0].N);
+            Assert.True(Pile(0)[0].FaceUp);
             Assert.Empty((ArrayList)Get(Board, "j"));
         }
 
@@ -330,11 +330,11 @@ namespace Solitaire.Tests
             Lay(7, "");
             Click(Pile(6)[0]);
             Click(Pile(5)[5]);
-            Assert.True(Pile(5)[16].L.Right <= 494);
+            Assert.True(Pile(5)[16].Bounds.Right <= 494);
             Click(Pile(5)[12]);
             ClickEmpty(7);
             Assert.Equal(new[] { 6, 5, 4, 3, 2 }, Ranks(Pile(7)));
-            Assert.Equal(Enumerable.Range(0, 7).Select(step => 260 + 15 * step), Pile(5).Cast<Card>().Skip(5).Select(card => card.K.X));
+            Assert.Equal(Enumerable.Range(0, 7).Select(step => 260 + 15 * step), Pile(5).Cast<Card>().Skip(5).Select(card => card.Location.X));
         }
 
         [Fact]
@@ -343,7 +343,7 @@ namespace Solitaire.Tests
             ClosePanel();
             // Seventeen face-up cards with no run overshoot the left column's edge by 67 px.
             Lay(0, string.Join(" ", Enumerable.Repeat("5.1 9.1", 8)) + " 5.1");
-            Assert.True(Pile(0)[16].L.Right <= 246);
+            Assert.True(Pile(0)[16].Bounds.Right <= 246);
         }
 
         [Fact]
