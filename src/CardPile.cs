@@ -48,12 +48,12 @@ namespace Solitaire
                             firstChanged = i;
                         }
                         // A card opens a new run when no run is open or when its rank is not one
-                        // below the previous card's rank. The opening card keeps the full offset h.
+                        // below the previous card's rank. The opening card keeps the full offset.
                         if (rank == 0 || rank - 1 != this[i].Rank)
                         {
                             rank = this[i].Rank;
                             suit = this[i].Suit;
-                            this.AlignToPrevious(i, (int)h, ref firstChanged, ref changed);
+                            this.AlignToPrevious(i, (int)HorizontalOffset, ref firstChanged, ref changed);
                             sameSuitRun = false;
                             step = 0;
                             continue;
@@ -63,7 +63,7 @@ namespace Solitaire
                             --rank;
                             if (step == 0)
                             {
-                                this.AlignToPrevious(i, (int)h, ref firstChanged, ref changed);
+                                this.AlignToPrevious(i, (int)HorizontalOffset, ref firstChanged, ref changed);
                                 // A card not followed by the next lower rank keeps full spacing and
                                 // opens no run.
                                 if (i + 1 == this.Count || this[i + 1].Rank != rank - 1)
@@ -101,7 +101,7 @@ namespace Solitaire
                                 if (suit == this[i + 1].Suit)
                                 {
                                     step = 0;
-                                    this.AlignToPrevious(i, (int)h, ref firstChanged, ref changed);
+                                    this.AlignToPrevious(i, (int)HorizontalOffset, ref firstChanged, ref changed);
                                     continue;
                                 }
                                 else
@@ -122,10 +122,10 @@ namespace Solitaire
                 if (this.IsOverflowing(previous))
                 {
                     this.overflowed = true;
-                    // Number of full gaps to narrow: the overshoot divided by the h - 2 saved per
-                    // gap, plus one. For example, an overshoot of 30 px with 13 px saved per gap
+                    // Number of full gaps to narrow: the overshoot divided by the HorizontalOffset - 2
+                    // saved per gap, plus one. For example, an overshoot of 30 px with 13 px saved per gap
                     // gives 30 / 13 + 1 = 3.
-                    step = ((previous.X + CardPile.CardWidth - ((this.rightSide ? 496 : 248) - 2)) / ((int)h - 2)) + 1;
+                    step = ((previous.X + CardPile.CardWidth - ((this.rightSide ? 496 : 248) - 2)) / ((int)HorizontalOffset - 2)) + 1;
                     previous = this.GetCardPoint(0);
                     for (int i = 1; i < this.Count; ++i)
                     {
@@ -136,7 +136,7 @@ namespace Solitaire
                         {
                             if (step == 0)
                             {
-                                this.AlignToPrevious(i, (int)h, ref firstChanged, ref changed);
+                                this.AlignToPrevious(i, (int)HorizontalOffset, ref firstChanged, ref changed);
                             }
                             else
                             {
@@ -155,8 +155,9 @@ namespace Solitaire
         }
 
         /// <summary>
-        /// Sums the offsets of the earlier cards: h after a face-up card, 2 px otherwise. As a side
-        /// effect, the first position found past the edge turns on compressed mode.
+        /// Sums the offsets of the earlier cards: HorizontalOffset after a face-up card, 2 px
+        /// otherwise. As a side effect, the first position found past the edge turns on compressed
+        /// mode.
         /// </summary>
         public override Point GetCardPoint(int index)
         {
@@ -167,7 +168,7 @@ namespace Solitaire
                 {
                     if (this[i - 1].FaceUp)
                     {
-                        point.Offset((int)h, 0);
+                        point.Offset((int)HorizontalOffset, 0);
                     }
                     else
                     {
@@ -392,7 +393,7 @@ namespace Solitaire
 
             if (last > 0 && this[last - 1].Suit != this[last].Suit && this[last].Rank + 1 == this[last - 1].Rank)
             {
-                this.AlignToPrevious(last, (int)h);
+                this.AlignToPrevious(last, (int)HorizontalOffset);
                 this.resumeIndex = last - 1;
             }
         }

@@ -4,14 +4,14 @@ using System.Drawing;
 namespace D
 {
     /// <summary>
-    /// A pile of cards on a board. E places it; later cards are offset from the first.
+    /// A pile of cards on a board. Place sets where it lies; later cards are offset from the first.
     /// </summary>
     public class CardPileBase : ArrayList
     {
         /// <summary>
         /// The horizontal gap after a card.
         /// </summary>
-        public float h;
+        public float HorizontalOffset;
         public SolitaireBase Board;
         private bool painted = true;
         private Point location;
@@ -23,7 +23,7 @@ namespace D
         /// row: Mono repaints the bounding box of all that was invalidated, which can wipe a pile
         /// that was off at the time.
         /// </summary>
-        public bool M_
+        public bool Painted
         {
             get { return painted; }
             set
@@ -45,18 +45,18 @@ namespace D
         /// Places the first card's corner; every cardsPerStep cards the next ones move by the
         /// offsets.
         /// </summary>
-        public void E(Point location, int cardsPerStep, int horizontalOffset, int verticalOffset)
+        public void Place(Point location, int cardsPerStep, int horizontalOffset, int verticalOffset)
         {
             this.location = location;
             this.cardsPerStep = cardsPerStep;
-            this.h = horizontalOffset;
+            this.HorizontalOffset = horizontalOffset;
             this.verticalOffset = verticalOffset;
         }
 
         public virtual Point GetCardPoint(int index)
         {
             int step = index / cardsPerStep;
-            return new Point(location.X + step * (int)h, location.Y + step * verticalOffset);
+            return new Point(location.X + step * (int)HorizontalOffset, location.Y + step * verticalOffset);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace D
         /// Moves source[index] to the top of this pile, face up or down; setting Location repaints both
         /// places.
         /// </summary>
-        public void A(ref CardPileBase source, int index, bool faceUp)
+        public void TakeCard(ref CardPileBase source, int index, bool faceUp)
         {
             Card card = source[index];
             source.RemoveAt(index);

@@ -207,7 +207,7 @@ namespace D
 
         private void PaintPile(PaintEventArgs e, CardPileBase pile)
         {
-            if (!pile.M_)
+            if (!pile.Painted)
             {
                 return;
             }

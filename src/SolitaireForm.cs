@@ -97,10 +97,10 @@ namespace Solitaire
                 // Passing the old count makes repainting start at the new card unless the reflow
                 // moved an earlier one.
                 int count = ((ArrayList)pile).Count;
-                pile.M_ = false;
-                pile.A(ref this.m, this.a, true);
+                pile.Painted = false;
+                pile.TakeCard(ref this.m, this.a, true);
                 ((CardPile)pile).ReflowCards(ref count);
-                pile.M_ = true;
+                pile.Painted = true;
                 RefreshPile(pile, count);
                 // A dealt card can complete a run.
                 this.RemoveCompletedRun(pile);
@@ -199,7 +199,7 @@ namespace Solitaire
                 while (remaining-- != 50)
                 {
                     this.i.Remove(this.nextPile);
-                    this.r[this.nextPile].A(ref this.m, remaining, remaining < 60);
+                    this.r[this.nextPile].TakeCard(ref this.m, remaining, remaining < 60);
                     if (++this.nextPile == this.PileCount)
                     {
                         this.nextPile = 0;
@@ -276,7 +276,7 @@ namespace Solitaire
                 for (int row = 0; row < 5; ++row)
                 {
                     CardPileBase pile = new CardPile(rightSide);
-                    pile.E(new Point(left, top), 1, 15, 0);
+                    pile.Place(new Point(left, top), 1, 15, 0);
                     this.r[pileIndex] = pile;
                     this.i.Add(pileIndex++);
                     top += q + 7;
@@ -289,7 +289,7 @@ namespace Solitaire
             }
 
             // The stock sits at x 496, right of both columns.
-            this.m.E(new Point(496, 0), this.o.b, 0, 0);
+            this.m.Place(new Point(496, 0), this.o.b, 0, 0);
             // Set after base layout so that p and q are known.
             CardPile.CardWidth = p;
             CardPile.CardHeight = q;
@@ -468,23 +468,23 @@ namespace Solitaire
 
         private void MoveCards(CardPileBase source, CardPileBase target, int index)
         {
-            source.M_ = target.M_ = false;
+            source.Painted = target.Painted = false;
             // Saved before the move so the target is reflowed and repainted from its first new
             // card.
             int targetCount = ((ArrayList)target).Count;
             for (int remaining = ((ArrayList)source).Count - index; remaining > 0; --remaining)
             {
-                // A is called once for each card from index to the top.
-                target.A(ref source, index, true);
+                // TakeCard is called once for each card from index to the top.
+                target.TakeCard(ref source, index, true);
             }
 
             int resumeIndex;
             ((CardPile)source).FindResumeIndex(out resumeIndex);
-            source.M_ = true;
+            source.Painted = true;
             this.RefreshPile(source, resumeIndex);
 
             ((CardPile)target).ReflowCards(ref targetCount);
-            target.M_ = true;
+            target.Painted = true;
             this.RefreshPile(target, targetCount);
         }
 

@@ -118,7 +118,7 @@ namespace Solitaire.Tests
             {
                 string[] parts = token.TrimStart('_').Split('.');
                 source.Add(new Card(int.Parse(parts[1]), int.Parse(parts[0])) { Pile = source });
-                pile.A(ref source, 0, token[0] != '_');
+                pile.TakeCard(ref source, 0, token[0] != '_');
             }
             int first = -1;
             ((CardPile)pile).ReflowCards(ref first);
