@@ -43,7 +43,7 @@ namespace D
 
         public Rectangle Bounds
         {
-            get { return new Rectangle(Location, new Size(Pile.Board.p, Pile.Board.q)); }
+            get { return new Rectangle(Location, new Size(Pile.Board.CardWidth, Pile.Board.CardHeight)); }
         }
 
         /// <summary>
@@ -96,9 +96,9 @@ namespace D
         /// </summary>
         public void Pick(CardPileBase pile)
         {
-            if (pile.Board.J == null)
+            if (pile.Board.SelectedCard == null)
             {
-                pile.Board.J = this;
+                pile.Board.SelectedCard = this;
                 ToggleSelection();
             }
         }

@@ -31,7 +31,7 @@ namespace D
                 painted = value;
                 if (value)
                 {
-                    Board.Invalidate(new Rectangle(GetCardPoint(0), new Size(Board.Width, Board.q)));
+                    Board.Invalidate(new Rectangle(GetCardPoint(0), new Size(Board.Width, Board.CardHeight)));
                 }
             }
         }

@@ -3,11 +3,11 @@ using System.Drawing;
 namespace D
 {
     /// <summary>
-    /// b: the cards in a completed run.
+    /// The cards in a completed run.
     /// </summary>
     public class GameData
     {
-        public int b;
+        public int RunLength;
         public Rectangle c;
     }
 }

@@ -43,7 +43,7 @@ namespace H
                 Controls.Remove(board);
                 board.Dispose();
             }
-            SolitaireBase.T(3, false);
+            SolitaireBase.EnableButton(3, false);
             board = new SolitaireForm(new GameData[] { new GameData() }, 0, typeof(MainForm).Module);
             board.Location = new Point(0, i.Height);
             board.Size = new Size(570, 562);

@@ -8,50 +8,50 @@ using H;
 namespace D
 {
     /// <summary>
-    /// The board: its piles r, the stock m, the selected card J, painting and mouse-down. The game
+    /// The board: its piles, the stock, the selected card, painting and mouse-down. The game
     /// supplies the layout and the rules.
     /// </summary>
     public abstract class SolitaireBase : Control
     {
-        protected CardPileBase[] r;
-        protected CardPileBase m = new CardPileBase();
+        protected CardPileBase[] piles;
+        protected CardPileBase stock = new CardPileBase();
         /// <summary>
         /// Indices of the empty piles.
         /// </summary>
-        protected ArrayList i = new ArrayList();
+        protected ArrayList emptyPiles = new ArrayList();
         /// <summary>
         /// The undo history, four ints a move.
         /// </summary>
-        protected ArrayList j = new ArrayList();
-        protected internal Card J;
-        protected GameEngine.GameStateFlags t;
+        protected ArrayList undoHistory = new ArrayList();
+        protected internal Card SelectedCard;
+        protected GameEngine.GameStateFlags state;
         /// <summary>
         /// Set when the game is won.
         /// </summary>
-        protected bool n;
-        protected GameData o;
+        protected bool gameWon;
+        protected GameData gameData;
         protected GameData l = new GameData();
-        protected internal int p;
-        protected internal int q;
+        protected internal int CardWidth;
+        protected internal int CardHeight;
         /// <summary>
         /// The status line.
         /// </summary>
-        protected Control k = new Label();
+        protected Control statusLine = new Label();
 
-        protected SolitaireBase(GameData[] data, int b, Module module)
+        protected SolitaireBase(GameData[] data, int index, Module module)
         {
-            o = data[b];
+            gameData = data[index];
             DoubleBuffered = true;
             BackColor = Color.Green;
-            k.Size = new Size(496, 20);
-            k.ForeColor = Color.White;
-            Controls.Add(k);
+            statusLine.Size = new Size(496, 20);
+            statusLine.ForeColor = Color.White;
+            Controls.Add(statusLine);
             SetIdleState();
 
-            r = new CardPileBase[PileCount];
+            piles = new CardPileBase[PileCount];
             InitializeLayout();
-            m.Board = this;
-            foreach (CardPileBase pile in r)
+            stock.Board = this;
+            foreach (CardPileBase pile in piles)
             {
                 pile.Board = this;
             }
@@ -59,29 +59,29 @@ namespace D
             int count = (int)((ArrayList)InitialPiles[0])[0];
             for (int card = 0; card < count; ++card)
             {
-                m.Add(new Card(card / 13 % 4 + 1, card % 13 + 1));
-                m[card].Pile = m;
-                m[card].Location = m.GetCardPoint(card);
+                stock.Add(new Card(card / 13 % 4 + 1, card % 13 + 1));
+                stock[card].Pile = stock;
+                stock[card].Location = stock.GetCardPoint(card);
             }
             Shuffle();
             OnBoardReset();
         }
 
         /// <summary>
-        /// The index in m of the stock's top card.
+        /// The index of the stock's top card.
         /// </summary>
-        protected int a
+        protected int TopStockIndex
         {
-            get { return m.Count - 1; }
+            get { return stock.Count - 1; }
         }
 
         /// <summary>
         /// The status message.
         /// </summary>
-        protected string w
+        protected string StatusText
         {
-            get { return k.Text; }
-            set { k.Text = value; }
+            get { return statusLine.Text; }
+            set { statusLine.Text = value; }
         }
 
         protected abstract int PileCount { get; }
@@ -99,7 +99,7 @@ namespace D
         /// <summary>
         /// Enables or disables the toolbar's button 1 (Deal) or 3 (Undo).
         /// </summary>
-        public static void T(int button, bool enabled)
+        public static void EnableButton(int button, bool enabled)
         {
             MainForm.i.Buttons[button].Enabled = enabled;
         }
@@ -109,7 +109,7 @@ namespace D
         /// </summary>
         public void OnToolBarButton(int button)
         {
-            if (button == 1 && t == GameEngine.GameStateFlags.Q)
+            if (button == 1 && state == GameEngine.GameStateFlags.Q)
             {
                 DealCards();
             }
@@ -122,20 +122,20 @@ namespace D
         /// <summary>
         /// The text behind a number; the game's strings stay hidden, so it is the number itself.
         /// </summary>
-        public string W(short number)
+        public string GetString(short number)
         {
             return number.ToString();
         }
 
-        public int E(CardPileBase pile)
+        public int IndexOfPile(CardPileBase pile)
         {
-            return Array.IndexOf(r, pile);
+            return Array.IndexOf(piles, pile);
         }
 
         protected virtual void InitializeLayout()
         {
-            p = 71;
-            q = 96;
+            CardWidth = 71;
+            CardHeight = 96;
         }
 
         protected abstract object CombineBuffers(object first, object second);
@@ -172,21 +172,21 @@ namespace D
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            if (t != GameEngine.GameStateFlags.Q || n)
+            if (state != GameEngine.GameStateFlags.Q || gameWon)
             {
                 return;
             }
-            if (J != null)
+            if (SelectedCard != null)
             {
-                foreach (CardPileBase pile in r)
+                foreach (CardPileBase pile in piles)
                 {
                     int hit = pile.FindTopmostHit(e.X, e.Y);
                     if (hit != 0)
                     {
                         if (TryDropCard(pile[hit - 1]))
                         {
-                            J.Deselect();
-                            J = null;
+                            SelectedCard.Deselect();
+                            SelectedCard = null;
                         }
                         return;
                     }
@@ -198,11 +198,11 @@ namespace D
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            foreach (CardPileBase pile in r)
+            foreach (CardPileBase pile in piles)
             {
                 PaintPile(e, pile);
             }
-            PaintPile(e, m);
+            PaintPile(e, stock);
         }
 
         private void PaintPile(PaintEventArgs e, CardPileBase pile)
@@ -213,7 +213,7 @@ namespace D
             }
             if (pile.Count == 0)
             {
-                e.Graphics.DrawRectangle(Pens.LightGreen, new Rectangle(pile.GetCardPoint(0), new Size(p - 1, q - 1)));
+                e.Graphics.DrawRectangle(Pens.LightGreen, new Rectangle(pile.GetCardPoint(0), new Size(CardWidth - 1, CardHeight - 1)));
             }
             foreach (Card card in pile)
             {
@@ -237,12 +237,12 @@ namespace D
                 seed = seed * 31 + value;
             }
             Random random = new Random(seed);
-            for (int index = m.Count - 1; index > 0; --index)
+            for (int index = stock.Count - 1; index > 0; --index)
             {
                 int other = random.Next(index + 1);
-                object card = m[index];
-                ((ArrayList)m)[index] = m[other];
-                ((ArrayList)m)[other] = card;
+                object card = stock[index];
+                ((ArrayList)stock)[index] = stock[other];
+                ((ArrayList)stock)[other] = card;
             }
         }
     }

@@ -22,28 +22,28 @@ namespace Solitaire
         private int completedRuns;
         private ControlEventHandler controlRemovedHandler;
 
-        public SolitaireForm(GameData[] data, int b, Module module)
-            : base(data, b, module)
+        public SolitaireForm(GameData[] data, int index, Module module)
+            : base(data, index, module)
         {
         }
 
         private void UpdateUndoButton()
         {
-            SolitaireBase.T(3, (this.j.Count > 0));
+            SolitaireBase.EnableButton(3, (this.undoHistory.Count > 0));
         }
 
         protected override void SetIdleState()
         {
-            this.t = GameEngine.GameStateFlags.I;
+            this.state = GameEngine.GameStateFlags.I;
         }
 
         protected override void ShowOptionPanel()
         {
-            this.t = (GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.K);
+            this.state = (GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.K);
             OptionPanel.ImageFactory factory = new OptionPanel.ImageFactory(GameEngine.ResourceManager.D);
             OptionPanel panel;
 
-            panel = new OptionPanel(factory, this.W((short)1), this.W((short)2), this.W((short)3));
+            panel = new OptionPanel(factory, this.GetString((short)1), this.GetString((short)2), this.GetString((short)3));
             panel.Disposed += OnOptionPanelDisposed;
             // Kept in a field so the same handler can be detached when the panel is disposed.
             controlRemovedHandler = new ControlEventHandler(OnControlRemoved);
@@ -53,21 +53,21 @@ namespace Solitaire
 
         protected override void DealCards()
         {
-            if (this.J != null)
+            if (this.SelectedCard != null)
             {
-                this.J.Deselect();
-                this.J = null;
+                this.SelectedCard.Deselect();
+                this.SelectedCard = null;
             }
 
-            // Piles listed in i that now hold cards are dropped from the list. If any listed pile
+            // Piles listed in emptyPiles that now hold cards are dropped from the list. If any listed pile
             // is still empty, the deal is refused and message 4 is shown.
-            if (this.i.Count > 0)
+            if (this.emptyPiles.Count > 0)
             {
                 ArrayList filled = new ArrayList();
 
-                foreach (int pileIndex in this.i)
+                foreach (int pileIndex in this.emptyPiles)
                 {
-                    if (((ArrayList)this.r[pileIndex]).Count != 0)
+                    if (((ArrayList)this.piles[pileIndex]).Count != 0)
                     {
                         filled.Add(pileIndex);
                     }
@@ -77,28 +77,28 @@ namespace Solitaire
                 // being enumerated.
                 foreach (int pileIndex in filled)
                 {
-                    this.i.Remove(pileIndex);
+                    this.emptyPiles.Remove(pileIndex);
                 }
 
-                if (this.i.Count > 0)
+                if (this.emptyPiles.Count > 0)
                 {
-                    this.w = this.W((short)4);
+                    this.StatusText = this.GetString((short)4);
                     return;
                 }
             }
 
-            this.w = "";
+            this.StatusText = "";
             // Moves made before a deal cannot be undone.
-            this.j.Clear();
-            this.i.Clear();
+            this.undoHistory.Clear();
+            this.emptyPiles.Clear();
             this.UpdateUndoButton();
-            foreach (CardPileBase pile in this.r)
+            foreach (CardPileBase pile in this.piles)
             {
                 // Passing the old count makes repainting start at the new card unless the reflow
                 // moved an earlier one.
                 int count = ((ArrayList)pile).Count;
                 pile.Painted = false;
-                pile.TakeCard(ref this.m, this.a, true);
+                pile.TakeCard(ref this.stock, this.TopStockIndex, true);
                 ((CardPile)pile).ReflowCards(ref count);
                 pile.Painted = true;
                 RefreshPile(pile, count);
@@ -106,22 +106,22 @@ namespace Solitaire
                 this.RemoveCompletedRun(pile);
             }
 
-            SolitaireBase.T(1, (((ArrayList)this.m).Count > 0));
+            SolitaireBase.EnableButton(1, (((ArrayList)this.stock).Count > 0));
         }
 
         /// <summary>
-        /// Removes a run when the top o.b cards have ranks 1, 2, ... o.b from the top down with one
-        /// suit. Afterwards it counts the run and turns the newly exposed card over if that card is
-        /// face down.
+        /// Removes a run when the top RunLength cards have ranks 1, 2, ... RunLength from the top
+        /// down with one suit. Afterwards it counts the run and turns the newly exposed card over if
+        /// that card is face down.
         /// </summary>
         private void RemoveCompletedRun(CardPileBase pile)
         {
             int index = ((ArrayList)pile).Count;
             int suit;
-            if (index >= o.b && pile[--index].Rank == 1)
+            if (index >= gameData.RunLength && pile[--index].Rank == 1)
             {
                 suit = pile[index].Suit;
-                for (int rank = 2; rank <= o.b; ++rank)
+                for (int rank = 2; rank <= gameData.RunLength; ++rank)
                 {
                     if (pile[--index].Rank != rank || pile[index].Suit != suit || !pile[index].FaceUp)
                     {
@@ -130,7 +130,7 @@ namespace Solitaire
                 }
 
                 index = ((ArrayList)pile).Count;
-                for (int removed = 0; removed < o.b; ++removed)
+                for (int removed = 0; removed < gameData.RunLength; ++removed)
                 {
                     ((ArrayList)pile).RemoveAt(--index);
                 }
@@ -141,14 +141,14 @@ namespace Solitaire
 
                 index = ((ArrayList)pile).Count;
                 // On an emptied pile the index is -1, so RefreshPile repaints the whole pile and
-                // adds it to i.
+                // adds it to emptyPiles.
                 RefreshPile(pile, --index);
                 if (index >= 0 && !pile[index].FaceUp)
                 {
                     pile[index].Flip();
                 }
                 // A removed run cannot be restored by UndoMove, so the history is cleared.
-                this.j.Clear();
+                this.undoHistory.Clear();
                 UpdateUndoButton();
             }
         }
@@ -165,7 +165,7 @@ namespace Solitaire
                 switch (OptionPanel.GetSelectedIndex())
                 {
                     case 0:
-                        foreach (Card card in (ArrayList)this.m)
+                        foreach (Card card in (ArrayList)this.stock)
                         {
                             if (card.Suit != 1)
                             {
@@ -175,7 +175,7 @@ namespace Solitaire
                         }
                         break;
                     case 1:
-                        foreach (Card card in (ArrayList)this.m)
+                        foreach (Card card in (ArrayList)this.stock)
                         {
                             switch (card.Suit)
                             {
@@ -192,21 +192,21 @@ namespace Solitaire
                         break;
                 }
 
-                remaining = ((ArrayList)this.m).Count;
+                remaining = ((ArrayList)this.stock).Count;
                 // Deals from index 103 down to 50, which is 54 cards spread round the ten piles.
                 // The third argument is true only for indices 59 to 50: the last ten cards, one
                 // per pile.
                 while (remaining-- != 50)
                 {
-                    this.i.Remove(this.nextPile);
-                    this.r[this.nextPile].TakeCard(ref this.m, remaining, remaining < 60);
+                    this.emptyPiles.Remove(this.nextPile);
+                    this.piles[this.nextPile].TakeCard(ref this.stock, remaining, remaining < 60);
                     if (++this.nextPile == this.PileCount)
                     {
                         this.nextPile = 0;
                     }
                 }
 
-                this.t = GameEngine.GameStateFlags.Q;
+                this.state = GameEngine.GameStateFlags.Q;
                 GameEngine.ResourceManager.B();
                 EffectPlayer.F();
             }
@@ -217,23 +217,23 @@ namespace Solitaire
 
         /// <summary>
         /// A valid index repaints from that card to the column's right edge (248 or 496). Otherwise
-        /// the pile is treated as empty, repainted over 246 px and added to i. DoEvents paints at
-        /// once.
+        /// the pile is treated as empty, repainted over 246 px and added to emptyPiles. DoEvents
+        /// paints at once.
         /// </summary>
         private void RefreshPile(CardPileBase pile, int index) {
-            int pileIndex = this.E(pile);
+            int pileIndex = this.IndexOfPile(pile);
 
             if (index < ((ArrayList)pile).Count && index > -1) {
                 Rectangle area = pile[index].Bounds;
                 area.Width = (pileIndex < 5 ? 248 : 496) - area.X;
-                this.i.Remove(pileIndex);
+                this.emptyPiles.Remove(pileIndex);
                 this.Invalidate(area);
             }
             else
             {
-                this.i.Add(pileIndex);
+                this.emptyPiles.Add(pileIndex);
                 this.Invalidate(new Rectangle(pile.GetCardPoint(0),
-                    new Size(246, this.q)));
+                    new Size(246, this.CardHeight)));
             }
             Application.DoEvents();
         }
@@ -250,12 +250,12 @@ namespace Solitaire
         {
             // Eight completed runs win the game.
             if(this.completedRuns == 8){
-                Invalidate(CardPile.GetBounds(this.r[(int)this.i[this.PileCount - 1]]));
-                Invalidate(CardPile.GetBounds(this.r[(int)this.i[this.PileCount - 2]]));
-                this.j.Clear();
+                Invalidate(CardPile.GetBounds(this.piles[(int)this.emptyPiles[this.PileCount - 1]]));
+                Invalidate(CardPile.GetBounds(this.piles[(int)this.emptyPiles[this.PileCount - 2]]));
+                this.undoHistory.Clear();
                 this.UpdateUndoButton();
-                this.n = true;
-                this.w = W((short)5);
+                this.gameWon = true;
+                this.StatusText = GetString((short)5);
             }
         }
 
@@ -265,9 +265,9 @@ namespace Solitaire
             base.InitializeLayout();
 
             int left = 2, pileIndex = 0;
-            this.i.Clear();
+            this.emptyPiles.Clear();
             // A completed run is 13 cards.
-            this.o.b = 13;
+            this.gameData.RunLength = 13;
 
             bool rightSide = false;
             for (int column = 0; column < 2; ++column)
@@ -277,9 +277,9 @@ namespace Solitaire
                 {
                     CardPileBase pile = new CardPile(rightSide);
                     pile.Place(new Point(left, top), 1, 15, 0);
-                    this.r[pileIndex] = pile;
-                    this.i.Add(pileIndex++);
-                    top += q + 7;
+                    this.piles[pileIndex] = pile;
+                    this.emptyPiles.Add(pileIndex++);
+                    top += CardHeight + 7;
                 }
 
                 // The second column starts at 248, matching the 248 and 496 edges used by CardPile
@@ -289,10 +289,10 @@ namespace Solitaire
             }
 
             // The stock sits at x 496, right of both columns.
-            this.m.Place(new Point(496, 0), this.o.b, 0, 0);
-            // Set after base layout so that p and q are known.
-            CardPile.CardWidth = p;
-            CardPile.CardHeight = q;
+            this.stock.Place(new Point(496, 0), this.gameData.RunLength, 0, 0);
+            // Set after base layout so that the card size is known.
+            CardPile.CardWidth = CardWidth;
+            CardPile.CardHeight = CardHeight;
         }
 
         protected override void OnParentChanged(EventArgs e)
@@ -301,15 +301,15 @@ namespace Solitaire
 
             if (this.Parent != null)
             {
-                k.Location = new Point(0, this.Height - (k.Height << 1));
+                statusLine.Location = new Point(0, this.Height - (statusLine.Height << 1));
                 l.c = Rectangle.Empty;
             }
         }
 
         protected override void SetReadyState()
         {
-            SolitaireBase.T(1, true);
-            this.t = GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.W;
+            SolitaireBase.EnableButton(1, true);
+            this.state = GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.W;
         }
 
         private void OnControlRemoved(object sender, ControlEventArgs e)
@@ -332,18 +332,18 @@ namespace Solitaire
         /// </summary>
         protected override void UndoMove()
         {
-            int last = this.j.Count;
+            int last = this.undoHistory.Count;
             if (last-- != 0)
             {
                 int[] entry = new int[4];
                 for (int i = 0; i < 4; ++i)
                 {
-                    entry[i] = (int)this.j[last];
-                    this.j.RemoveAt(last--);
+                    entry[i] = (int)this.undoHistory[last];
+                    this.undoHistory.RemoveAt(last--);
                 }
 
                 int movedToIndex = entry[1];
-                CardPileBase movedTo = this.r[movedToIndex], movedFrom = this.r[entry[2]];
+                CardPileBase movedTo = this.piles[movedToIndex], movedFrom = this.piles[entry[2]];
                 if (entry[3] > 0)
                 {
                     movedFrom[((ArrayList)movedFrom).Count - 1].Flip();
@@ -354,22 +354,22 @@ namespace Solitaire
         }
 
         /// <summary>
-        /// Clicking an empty pile moves the J run there. Otherwise the first pile that reports a
+        /// Clicking an empty pile moves the selected run there. Otherwise the first pile that reports a
         /// hit ends the scan.
         /// </summary>
         protected override void HandleMouseDown(int x, int y)
         {
             for (int index = 0; index < this.PileCount; ++index)
             {
-                CardPileBase pile = this.r[index];
+                CardPileBase pile = this.piles[index];
                 if (((ArrayList)pile).Count == 0)
                 {
                     if (CardPile.GetBounds(pile).Contains(x, y))
                     {
-                        if (this.J != null)
+                        if (this.SelectedCard != null)
                         {
                             MoveSelectionTo(ref pile);
-                            this.i.Remove(index);
+                            this.emptyPiles.Remove(index);
                         }
                         break;
                     }
@@ -401,28 +401,29 @@ namespace Solitaire
 
         /// <summary>
         /// Returns false when the drop was handled. Only the top card of a pile accepts a drop,
-        /// either directly or through a card with the wanted rank further down J's own run.
+        /// either directly or through a card with the wanted rank further down the selected card's
+        /// own run.
         /// </summary>
         protected override bool TryDropCard(Card target)
         {
-            this.w = "";
-            if (this.J != null) {
+            this.StatusText = "";
+            if (this.SelectedCard != null) {
                 CardPileBase targetPile = target.Pile;
-                bool sameSuit = target.Suit == this.J.Suit;
-                Card moving = this.J;
+                bool sameSuit = target.Suit == this.SelectedCard.Suit;
+                Card moving = this.SelectedCard;
                 if (((ArrayList)targetPile).IndexOf(target) == ((ArrayList)targetPile).Count - 1) {
-                    if (target.Rank - 1 == this.J.Rank || ((CardPile)this.J.Pile).TryAttachCard(target.Rank - 1, ref moving))
+                    if (target.Rank - 1 == this.SelectedCard.Rank || ((CardPile)this.SelectedCard.Pile).TryAttachCard(target.Rank - 1, ref moving))
                     {
-                        if (moving != this.J)
+                        if (moving != this.SelectedCard)
                         {
-                            this.J.ToggleSelection();
-                            // The old J sat in narrow spacing, so only a 2 px strip needs
+                            this.SelectedCard.ToggleSelection();
+                            // The old selected card sat in narrow spacing, so only a 2 px strip needs
                             // repainting.
                             this.Invalidate(new Rectangle(
-                                this.J.Location,
-                                new Size(2, q)));
-                            this.J = moving;
-                            this.J.ToggleSelection();
+                                this.SelectedCard.Location,
+                                new Size(2, CardHeight)));
+                            this.SelectedCard = moving;
+                            this.SelectedCard.ToggleSelection();
                         }
                         MoveSelectionTo(ref targetPile);
                         if (sameSuit)
@@ -439,30 +440,30 @@ namespace Solitaire
 
         private void MoveSelectionTo(ref CardPileBase target)
         {
-            CardPileBase source = this.J.Pile;
-            this.J.ToggleSelection();
-            int index = ((ArrayList)source).IndexOf(this.J);
+            CardPileBase source = this.SelectedCard.Pile;
+            this.SelectedCard.ToggleSelection();
+            int index = ((ArrayList)source).IndexOf(this.SelectedCard);
             MoveCards(source, target, index);
             if (index == 0)
             {
                 // Flag 1 records that the card under the moved run was turned over, so undo can
                 // turn it back.
-                this.j.Add(0);
+                this.undoHistory.Add(0);
             }
             else if (!source[--index].FaceUp)
             {
                 source[index].Flip();
-                this.j.Add(1);
+                this.undoHistory.Add(1);
             }
             else
             {
-                this.j.Add(0);
+                this.undoHistory.Add(0);
             }
-            this.j.Add(this.E(source));
-            this.j.Add(this.E(target));
-            // Recorded after the move, so this is J's index in the target pile.
-            this.j.Add(((ArrayList)target).IndexOf(this.J));
-            this.J = null;
+            this.undoHistory.Add(this.IndexOfPile(source));
+            this.undoHistory.Add(this.IndexOfPile(target));
+            // Recorded after the move, so this is the selected card's index in the target pile.
+            this.undoHistory.Add(((ArrayList)target).IndexOf(this.SelectedCard));
+            this.SelectedCard = null;
             this.UpdateUndoButton();
         }
 

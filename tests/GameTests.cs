@@ -39,12 +39,12 @@ namespace Solitaire.Tests
 
         private CardPileBase Stock
         {
-            get { return (CardPileBase)Get(Board, "m"); }
+            get { return (CardPileBase)Get(Board, "stock"); }
         }
 
         private CardPileBase Pile(int index)
         {
-            return ((CardPileBase[])Get(Board, "r"))[index];
+            return ((CardPileBase[])Get(Board, "piles"))[index];
         }
 
         private static int[] Ranks(CardPileBase pile)
@@ -122,7 +122,7 @@ namespace Solitaire.Tests
             }
             int first = -1;
             ((CardPile)pile).ReflowCards(ref first);
-            ArrayList empty = (ArrayList)Get(Board, "i");
+            ArrayList empty = (ArrayList)Get(Board, "emptyPiles");
             empty.Remove(index);
             if (pile.Count == 0)
             {
@@ -182,7 +182,7 @@ namespace Solitaire.Tests
             Assert.Equal(52, cards.GroupBy(card => card.Suit * 100 + card.Rank).Count(group => group.Count() == 2));
             Assert.All(cards, card => Assert.False(card.FaceUp));
             Assert.NotEqual(Enumerable.Range(0, 104).Select(card => card % 13 + 1), cards.Select(card => card.Rank));
-            Assert.Equal(GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.K, Get(Board, "t"));
+            Assert.Equal(GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.K, Get(Board, "state"));
             object seed = typeof(SolitaireForm).GetMethod("CombineBuffers", Members).Invoke(Board,
                 new object[] { new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 }, new byte[] { 8, 9, 10, 11, 12, 13, 14, 15 } });
             Assert.Equal(new byte[] { 2, 3, 4, 5, 10, 11, 12, 13 }, seed);
@@ -206,11 +206,11 @@ namespace Solitaire.Tests
             Lay(0, "_3.1 9.1 8.1 7.1");
             Lay(1, "9.1 8.2 7.1");
             Click(Pile(1)[0]);
-            Assert.Null(Get(Board, "J"));
+            Assert.Null(Get(Board, "SelectedCard"));
             Click(Pile(0)[0]);
-            Assert.Null(Get(Board, "J"));
+            Assert.Null(Get(Board, "SelectedCard"));
             Click(Pile(0)[1]);
-            Assert.Same(Pile(0)[1], Get(Board, "J"));
+            Assert.Same(Pile(0)[1], Get(Board, "SelectedCard"));
         }
 
         [Fact]
@@ -222,7 +222,7 @@ namespace Solitaire.Tests
             Lay(2, "11.2");
             Click(Pile(0)[1]);
             Click(Pile(2)[0]);
-            Assert.Null(Get(Board, "J"));
+            Assert.Null(Get(Board, "SelectedCard"));
             Assert.Equal(new[] { 11 }, Ranks(Pile(2)));
             Click(Pile(0)[1]);
             Click(Pile(1)[0]);
@@ -240,7 +240,7 @@ namespace Solitaire.Tests
             Click(Pile(0)[1]);
             Click(Pile(1)[0]);
             // Flag, source, target, index in the target.
-            Assert.Equal(new[] { 1, 0, 1, 1 }, ((ArrayList)Get(Board, "j")).Cast<int>());
+            Assert.Equal(new[] { 1, 0, 1, 1 }, ((ArrayList)Get(Board, "undoHistory")).Cast<int>());
             Press(3);
             Assert.Equal(new[] { 3, 9, 8 }, Ranks(Pile(0)));
             Assert.False(Pile(0)[0].FaceUp);
@@ -285,7 +285,7 @@ namespace Solitaire.Tests
             Click(Pile(0)[0]);
             Click(Pile(1)[0]);
             Press(1);
-            Assert.Equal("4", Get(Board, "w"));
+            Assert.Equal("4", Get(Board, "StatusText"));
             Assert.Equal(50, Stock.Count);
         }
 
@@ -299,7 +299,7 @@ namespace Solitaire.Tests
             Click(Pile(0)[12]);
             Assert.Equal(new[] { 5 }, Ranks(Pile(0)));
             Assert.True(Pile(0)[0].FaceUp);
-            Assert.Empty((ArrayList)Get(Board, "j"));
+            Assert.Empty((ArrayList)Get(Board, "undoHistory"));
         }
 
         [Fact]
@@ -315,10 +315,10 @@ namespace Solitaire.Tests
             typeof(SolitaireForm).GetField("completedRuns", Members).SetValue(Board, 7);
             Click(Pile(1)[0]);
             Click(Pile(0)[11]);
-            Assert.Equal("5", Get(Board, "w"));
+            Assert.Equal("5", Get(Board, "StatusText"));
             Lay(2, "9.1");
             Click(Pile(2)[0]);
-            Assert.Null(Get(Board, "J"));
+            Assert.Null(Get(Board, "SelectedCard"));
         }
 
         [Fact]
