@@ -5,6 +5,6 @@ namespace H
         /// <summary>
         /// Set when a board lays itself out.
         /// </summary>
-        public static bool a;
+        public static bool BoardLaidOut;
     }
 }

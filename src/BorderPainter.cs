@@ -15,7 +15,7 @@ namespace B
         /// <summary>
         /// Fills the rectangle and frames it, two pixels thick when thick is set, else one.
         /// </summary>
-        public void B(Rectangle rectangle, Color border, Color fill, bool thick)
+        public void FillAndFrame(Rectangle rectangle, Color border, Color fill, bool thick)
         {
             using (Brush brush = new SolidBrush(fill))
             using (Pen pen = new Pen(border))

@@ -7,7 +7,7 @@ namespace H
         /// <summary>
         /// Plays the game's sound.
         /// </summary>
-        public static void F()
+        public static void Play()
         {
             SystemSounds.Asterisk.Play();
         }

@@ -16,7 +16,7 @@ namespace D
             /// <summary>
             /// The suit's symbol, as the cards show it, on the background: 18 x 20 px.
             /// </summary>
-            public static Bitmap D(int suit, Color background)
+            public static Bitmap CreateSuitImage(int suit, Color background)
             {
                 Bitmap bitmap = new Bitmap(18, 20);
                 using (Graphics graphics = Graphics.FromImage(bitmap))
@@ -29,9 +29,9 @@ namespace D
             }
 
             /// <summary>
-            /// Frees the bitmaps that D made.
+            /// Frees the bitmaps that CreateSuitImage made.
             /// </summary>
-            public static void B()
+            public static void DisposeImages()
             {
                 foreach (Bitmap bitmap in bitmaps)
                 {

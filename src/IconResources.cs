@@ -7,7 +7,7 @@ namespace E
     /// </summary>
     public class IconResources
     {
-        public static Icon o = MakeCheckMark();
+        public static Icon CheckMark = MakeCheckMark();
 
         private static Icon MakeCheckMark()
         {

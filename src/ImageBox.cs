@@ -4,16 +4,16 @@ using System.Windows.Forms;
 namespace B
 {
     /// <summary>
-    /// A control that paints the image A.
+    /// A control that paints its Image.
     /// </summary>
     public class ImageBox : Control
     {
-        public Bitmap A;
+        public Bitmap Image;
 
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            e.Graphics.DrawImage(A, 0, 0);
+            e.Graphics.DrawImage(Image, 0, 0);
         }
     }
 }

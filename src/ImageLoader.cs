@@ -11,7 +11,7 @@ namespace E
         /// <summary>
         /// Image 0 is the option panel's close button: a framed cross.
         /// </summary>
-        public Bitmap G(int index)
+        public Bitmap GetImage(int index)
         {
             Bitmap bitmap = new Bitmap(30, 30);
             using (Graphics graphics = Graphics.FromImage(bitmap))

@@ -7,14 +7,14 @@ using Solitaire;
 namespace H
 {
     /// <summary>
-    /// The main window: the toolbar i and the current board.
+    /// The main window: the toolbar and the current board.
     /// </summary>
     public class MainForm : Form
     {
         /// <summary>
         /// Buttons: 0 New game, 1 Deal, 2 a separator, 3 Undo.
         /// </summary>
-        public static ToolBar i;
+        public static ToolBar Toolbar;
         private SolitaireForm board;
 
         public MainForm()
@@ -22,14 +22,14 @@ namespace H
             Text = "Solitaire";
             FormBorderStyle = FormBorderStyle.FixedSingle;
             MaximizeBox = false;
-            i = new ToolBar();
-            i.Buttons.Add("New game");
-            i.Buttons.Add("Deal");
-            i.Buttons.Add(new ToolBarButton { Style = ToolBarButtonStyle.Separator });
-            i.Buttons.Add("Undo");
-            i.ButtonClick += OnToolBarButtonClick;
-            Controls.Add(i);
-            ClientSize = new Size(570, i.Height + 562);
+            Toolbar = new ToolBar();
+            Toolbar.Buttons.Add("New game");
+            Toolbar.Buttons.Add("Deal");
+            Toolbar.Buttons.Add(new ToolBarButton { Style = ToolBarButtonStyle.Separator });
+            Toolbar.Buttons.Add("Undo");
+            Toolbar.ButtonClick += OnToolBarButtonClick;
+            Controls.Add(Toolbar);
+            ClientSize = new Size(570, Toolbar.Height + 562);
             NewGame();
         }
 
@@ -45,14 +45,14 @@ namespace H
             }
             SolitaireBase.EnableButton(3, false);
             board = new SolitaireForm(new GameData[] { new GameData() }, 0, typeof(MainForm).Module);
-            board.Location = new Point(0, i.Height);
+            board.Location = new Point(0, Toolbar.Height);
             board.Size = new Size(570, 562);
             Controls.Add(board);
         }
 
         private void OnToolBarButtonClick(object sender, ToolBarButtonClickEventArgs e)
         {
-            int button = i.Buttons.IndexOf(e.Button);
+            int button = Toolbar.Buttons.IndexOf(e.Button);
             if (button == 0)
             {
                 NewGame();

@@ -55,9 +55,9 @@ namespace Solitaire
             System.Drawing.Bitmap closeImage;
             using (ImageLoader loader = new ImageLoader())
             {
-                closeImage = loader.G(0);
+                closeImage = loader.GetImage(0);
             }
-            closeButton.A = closeImage;
+            closeButton.Image = closeImage;
             closeButton.Size = closeImage.Size;
             // Places the button 42 px in from the right and bottom edges.
             closeButton.Location = new System.Drawing.Point(Width - 42, Height - 42);
@@ -110,7 +110,7 @@ namespace Solitaire
         {
             using (BorderPainter painter = new BorderPainter(e.Graphics))
             {
-                painter.B(new Rectangle(0, 0, this.Width - 1, this.Height - 1),
+                painter.FillAndFrame(new Rectangle(0, 0, this.Width - 1, this.Height - 1),
                      Card.GetColor(Card.ColorKey.j), BackColor, true);
             }
         }
@@ -161,7 +161,7 @@ namespace Solitaire
             if (disposing)
             {
                 labelFont.Dispose();
-                closeButton.A.Dispose();
+                closeButton.Image.Dispose();
             }
         }
 
@@ -171,12 +171,12 @@ namespace Solitaire
             {
                 for (int i = 0; i < 3; ++i)
                 {
-                    painter.B(checkBoxes[i], Card.GetColor(Card.ColorKey.j), Card.GetColor(Card.ColorKey.k), false);
+                    painter.FillAndFrame(checkBoxes[i], Card.GetColor(Card.ColorKey.j), Card.GetColor(Card.ColorKey.k), false);
                     if (SelectedOptions[i])
                     {
                         // The mark is drawn 2 px right of and 6 px above the box, so it overhangs
                         // the box.
-                        e.Graphics.DrawIcon(IconResources.o, checkBoxes[i].X + 2, checkBoxes[i].Y - 6);
+                        e.Graphics.DrawIcon(IconResources.CheckMark, checkBoxes[i].X + 2, checkBoxes[i].Y - 6);
                     }
                 }
             }

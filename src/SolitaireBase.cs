@@ -101,7 +101,7 @@ namespace D
         /// </summary>
         public static void EnableButton(int button, bool enabled)
         {
-            MainForm.i.Buttons[button].Enabled = enabled;
+            MainForm.Toolbar.Buttons[button].Enabled = enabled;
         }
 
         /// <summary>

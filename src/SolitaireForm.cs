@@ -40,7 +40,7 @@ namespace Solitaire
         protected override void ShowOptionPanel()
         {
             this.state = (GameEngine.GameStateFlags.N | GameEngine.GameStateFlags.K);
-            OptionPanel.ImageFactory factory = new OptionPanel.ImageFactory(GameEngine.ResourceManager.D);
+            OptionPanel.ImageFactory factory = new OptionPanel.ImageFactory(GameEngine.ResourceManager.CreateSuitImage);
             OptionPanel panel;
 
             panel = new OptionPanel(factory, this.GetString((short)1), this.GetString((short)2), this.GetString((short)3));
@@ -135,7 +135,7 @@ namespace Solitaire
                     ((ArrayList)pile).RemoveAt(--index);
                 }
                 ++completedRuns;
-                EffectPlayer.F();
+                EffectPlayer.Play();
                 // Short pause so the repaint from DoEvents shows before play continues.
                 Thread.Sleep(100);
 
@@ -207,8 +207,8 @@ namespace Solitaire
                 }
 
                 this.state = GameEngine.GameStateFlags.Q;
-                GameEngine.ResourceManager.B();
-                EffectPlayer.F();
+                GameEngine.ResourceManager.DisposeImages();
+                EffectPlayer.Play();
             }
             catch
             {
@@ -261,7 +261,7 @@ namespace Solitaire
 
         protected override void InitializeLayout()
         {
-            AppConfig.a = true;
+            AppConfig.BoardLaidOut = true;
             base.InitializeLayout();
 
             int left = 2, pileIndex = 0;
@@ -316,8 +316,8 @@ namespace Solitaire
         {
             if (this.Controls.Count == 1 && this.Controls[0].GetType().Equals(typeof(OptionPanel)))
             {
-                MainForm.i.Visible = true;
-                foreach (ToolBarButton button in MainForm.i.Buttons)
+                MainForm.Toolbar.Visible = true;
+                foreach (ToolBarButton button in MainForm.Toolbar.Buttons)
                 {
                     button.Visible = true;
                 }

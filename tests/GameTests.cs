@@ -103,7 +103,7 @@ namespace Solitaire.Tests
 
         private void Press(int button)
         {
-            Call(window, "OnToolBarButtonClick", MainForm.i, new ToolBarButtonClickEventArgs(MainForm.i.Buttons[button]));
+            Call(window, "OnToolBarButtonClick", MainForm.Toolbar, new ToolBarButtonClickEventArgs(MainForm.Toolbar.Buttons[button]));
         }
 
         /// <summary>
@@ -133,11 +133,11 @@ namespace Solitaire.Tests
         [Fact]
         public void StartShowsToolbarAndBoardWithOptionPanel()
         {
-            Assert.Contains(MainForm.i, window.Controls.Cast<Control>());
+            Assert.Contains(MainForm.Toolbar, window.Controls.Cast<Control>());
             Assert.Equal(new[] { "New game", "Deal", "", "Undo" },
-                MainForm.i.Buttons.Cast<ToolBarButton>().Select(button => button.Text));
+                MainForm.Toolbar.Buttons.Cast<ToolBarButton>().Select(button => button.Text));
             Assert.Equal(new Point(98, 176), Panel.Location);
-            Assert.False(MainForm.i.Buttons[3].Enabled);
+            Assert.False(MainForm.Toolbar.Buttons[3].Enabled);
         }
 
         [Fact]
@@ -228,7 +228,7 @@ namespace Solitaire.Tests
             Click(Pile(1)[0]);
             Assert.Equal(new[] { 10, 9, 8 }, Ranks(Pile(1)));
             Assert.True(Pile(0)[0].FaceUp);
-            Assert.True(MainForm.i.Buttons[3].Enabled);
+            Assert.True(MainForm.Toolbar.Buttons[3].Enabled);
         }
 
         [Fact]
@@ -245,7 +245,7 @@ namespace Solitaire.Tests
             Assert.Equal(new[] { 3, 9, 8 }, Ranks(Pile(0)));
             Assert.False(Pile(0)[0].FaceUp);
             Assert.Equal(new[] { 10 }, Ranks(Pile(1)));
-            Assert.False(MainForm.i.Buttons[3].Enabled);
+            Assert.False(MainForm.Toolbar.Buttons[3].Enabled);
         }
 
         [Fact]
@@ -273,7 +273,7 @@ namespace Solitaire.Tests
                 Press(1);
             }
             Assert.Empty(Stock);
-            Assert.False(MainForm.i.Buttons[1].Enabled);
+            Assert.False(MainForm.Toolbar.Buttons[1].Enabled);
         }
 
         [Fact]
