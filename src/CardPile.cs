@@ -123,8 +123,8 @@ namespace Solitaire
                 {
                     this.overflowed = true;
                     // Number of full gaps to narrow: the overshoot divided by the HorizontalOffset - 2
-                    // saved per gap, plus one. For example, an overshoot of 30 px with 13 px saved per gap
-                    // gives 30 / 13 + 1 = 3.
+                    // saved per gap, plus one. For example, an overshoot of 30 px with 13 px saved per
+                    // gap gives 30 / 13 + 1 = 3.
                     step = ((previous.X + CardPile.CardWidth - ((this.rightSide ? 496 : 248) - 2)) / ((int)HorizontalOffset - 2)) + 1;
                     previous = this.GetCardPoint(0);
                     for (int i = 1; i < this.Count; ++i)
@@ -254,11 +254,12 @@ namespace Solitaire
 
         /// <summary>
         /// The base returns a 1-based hit index, 0 for a miss. The hit is refused unless the hit
-        /// card is face up and every card above it has the same suit with a rank one lower each step.
+        /// card is face up and every card above it has the same suit with a rank one lower each
+        /// step.
         /// </summary>
-        public override int DetachRun(int x, int y)
+        public override int PickRun(int x, int y)
         {
-            int hit = base.DetachRun(x, y);
+            int hit = base.PickRun(x, y);
             if (hit != 0)
             {
                 Card card = this[hit - 1];

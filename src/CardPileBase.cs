@@ -83,7 +83,7 @@ namespace D
             return 0;
         }
 
-        public virtual int DetachRun(int x, int y)
+        public virtual int PickRun(int x, int y)
         {
             return FindTopmostHit(x, y);
         }

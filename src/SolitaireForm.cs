@@ -59,8 +59,8 @@ namespace Solitaire
                 this.SelectedCard = null;
             }
 
-            // Piles listed in emptyPiles that now hold cards are dropped from the list. If any listed pile
-            // is still empty, the deal is refused and message 4 is shown.
+            // Piles listed in emptyPiles that now hold cards are dropped from the list. If any listed
+            // pile is still empty, the deal is refused and message 4 is shown.
             if (this.emptyPiles.Count > 0)
             {
                 ArrayList filled = new ArrayList();
@@ -327,8 +327,8 @@ namespace Solitaire
         /// <summary>
         /// Each move is four entries pushed as flag, source, target and index, then popped in
         /// reverse. entry[0] is the index in the target, entry[1] the target, entry[2] the source
-        /// and entry[3] the flag. When the flag is set, the source's top card is turned over again before
-        /// the cards move back.
+        /// and entry[3] the flag. When the flag is set, the source's top card is turned over again
+        /// before the cards move back.
         /// </summary>
         protected override void UndoMove()
         {
@@ -376,7 +376,7 @@ namespace Solitaire
                 }
                 else
                 {
-                    int hit = pile.DetachRun(x, y);
+                    int hit = pile.PickRun(x, y);
                     if (hit-- != 0)
                     {
                         return;
