@@ -72,7 +72,7 @@ namespace Solitaire
             optionArea.Size = new System.Drawing.Size(276, 100);
 
             int top = 3;
-            for (int row = 0; row < 3; ++row)
+            for (int row = 0; row < checkBoxes.Length; ++row)
             {
                 int offset = 0;
                 for (int icon = 0; icon < suitIcons[row].Length; ++icon)
@@ -117,14 +117,13 @@ namespace Solitaire
 
         private void OnOptionMouseDown(object sender, MouseEventArgs e)
         {
-            System.Drawing.Point location = e.Location;
             // Read the old selection before any entry changes, so it can be cleared afterwards.
             int selected = GetSelectedIndex();
-            for (int i = 0; i < 3; ++i)
+            for (int i = 0; i < checkBoxes.Length; ++i)
             {
                 // Clicking the box that is already selected does nothing, so the only true entry
                 // can never be cleared.
-                if (checkBoxes[i].Contains(location) && !SelectedOptions[i])
+                if (checkBoxes[i].Contains(e.Location) && !SelectedOptions[i])
                 {
                     SelectedOptions[i] = true;
                     SelectedOptions[selected] = false;
@@ -169,7 +168,7 @@ namespace Solitaire
         {
             using (BorderPainter painter = new BorderPainter(e.Graphics))
             {
-                for (int i = 0; i < 3; ++i)
+                for (int i = 0; i < checkBoxes.Length; ++i)
                 {
                     painter.FillAndFrame(checkBoxes[i], Card.GetColor(Card.ColorKey.j), Card.GetColor(Card.ColorKey.k), false);
                     if (SelectedOptions[i])

@@ -43,7 +43,7 @@ namespace Solitaire
             OptionPanel.ImageFactory factory = new OptionPanel.ImageFactory(GameEngine.ResourceManager.CreateSuitImage);
             OptionPanel panel;
 
-            panel = new OptionPanel(factory, this.GetString((short)1), this.GetString((short)2), this.GetString((short)3));
+            panel = new OptionPanel(factory, this.GetString(1), this.GetString(2), this.GetString(3));
             panel.Disposed += OnOptionPanelDisposed;
             // Kept in a field so the same handler can be detached when the panel is disposed.
             controlRemovedHandler = new ControlEventHandler(OnControlRemoved);
@@ -67,7 +67,7 @@ namespace Solitaire
 
                 foreach (int pileIndex in this.emptyPiles)
                 {
-                    if (((ArrayList)this.piles[pileIndex]).Count != 0)
+                    if (this.piles[pileIndex].Count != 0)
                     {
                         filled.Add(pileIndex);
                     }
@@ -82,7 +82,7 @@ namespace Solitaire
 
                 if (this.emptyPiles.Count > 0)
                 {
-                    this.StatusText = this.GetString((short)4);
+                    this.StatusText = this.GetString(4);
                     return;
                 }
             }
@@ -96,7 +96,7 @@ namespace Solitaire
             {
                 // Passing the old count makes repainting start at the new card unless the reflow
                 // moved an earlier one.
-                int count = ((ArrayList)pile).Count;
+                int count = pile.Count;
                 pile.Painted = false;
                 pile.TakeCard(ref this.stock, this.TopStockIndex, true);
                 ((CardPile)pile).ReflowCards(ref count);
@@ -106,7 +106,7 @@ namespace Solitaire
                 this.RemoveCompletedRun(pile);
             }
 
-            SolitaireBase.EnableButton(1, (((ArrayList)this.stock).Count > 0));
+            SolitaireBase.EnableButton(1, (this.stock.Count > 0));
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace Solitaire
         /// </summary>
         private void RemoveCompletedRun(CardPileBase pile)
         {
-            int index = ((ArrayList)pile).Count;
+            int index = pile.Count;
             int suit;
             if (index >= gameData.RunLength && pile[--index].Rank == 1)
             {
@@ -129,17 +129,17 @@ namespace Solitaire
                     }
                 }
 
-                index = ((ArrayList)pile).Count;
+                index = pile.Count;
                 for (int removed = 0; removed < gameData.RunLength; ++removed)
                 {
-                    ((ArrayList)pile).RemoveAt(--index);
+                    pile.RemoveAt(--index);
                 }
                 ++completedRuns;
                 EffectPlayer.Play();
                 // Short pause so the repaint from DoEvents shows before play continues.
                 Thread.Sleep(100);
 
-                index = ((ArrayList)pile).Count;
+                index = pile.Count;
                 // On an emptied pile the index is -1, so RefreshPile repaints the whole pile and
                 // adds it to emptyPiles.
                 RefreshPile(pile, --index);
@@ -158,41 +158,37 @@ namespace Solitaire
             try
             {
                 this.ControlRemoved -= controlRemovedHandler;
-                Card replacement;
                 int remaining;
                 // The suit reduction must happen before the deal below. Option 0 turns every card
                 // into suit 1, option 1 maps suit 2 to 1 and 3 to 4, and option 2 keeps all four.
                 switch (OptionPanel.GetSelectedIndex())
                 {
                     case 0:
-                        foreach (Card card in (ArrayList)this.stock)
+                        foreach (Card card in this.stock)
                         {
                             if (card.Suit != 1)
                             {
-                                replacement = new Card(1, card.Rank);
-                                card.CopyFrom(replacement);
+                                card.CopyFrom(new Card(1, card.Rank));
                             }
                         }
                         break;
                     case 1:
-                        foreach (Card card in (ArrayList)this.stock)
+                        foreach (Card card in this.stock)
                         {
                             switch (card.Suit)
                             {
                                 case 2:
-                                    replacement = new Card(1, card.Rank);
-                                    card.CopyFrom(replacement);
+                                    card.CopyFrom(new Card(1, card.Rank));
                                     break;
                                 case 3:
-                                    replacement = new Card(4, card.Rank);
-                                    card.CopyFrom(replacement);
+                                    card.CopyFrom(new Card(4, card.Rank));
                                     break;
                             }
                         }
                         break;
                 }
 
-                remaining = ((ArrayList)this.stock).Count;
+                remaining = this.stock.Count;
                 // Deals from index 103 down to 50, which is 54 cards spread round the ten piles.
                 // The third argument is true only for indices 59 to 50: the last ten cards, one
                 // per pile.
@@ -223,7 +219,7 @@ namespace Solitaire
         private void RefreshPile(CardPileBase pile, int index) {
             int pileIndex = this.IndexOfPile(pile);
 
-            if (index < ((ArrayList)pile).Count && index > -1) {
+            if (index < pile.Count && index > -1) {
                 Rectangle area = pile[index].Bounds;
                 area.Width = (pileIndex < 5 ? 248 : 496) - area.X;
                 this.emptyPiles.Remove(pileIndex);
@@ -255,7 +251,7 @@ namespace Solitaire
                 this.undoHistory.Clear();
                 this.UpdateUndoButton();
                 this.gameWon = true;
-                this.StatusText = GetString((short)5);
+                this.StatusText = GetString(5);
             }
         }
 
@@ -342,11 +338,10 @@ namespace Solitaire
                     this.undoHistory.RemoveAt(last--);
                 }
 
-                int movedToIndex = entry[1];
-                CardPileBase movedTo = this.piles[movedToIndex], movedFrom = this.piles[entry[2]];
+                CardPileBase movedTo = this.piles[entry[1]], movedFrom = this.piles[entry[2]];
                 if (entry[3] > 0)
                 {
-                    movedFrom[((ArrayList)movedFrom).Count - 1].Flip();
+                    movedFrom[movedFrom.Count - 1].Flip();
                 }
                 MoveCards(movedTo, movedFrom, entry[0]);
             }
@@ -362,7 +357,7 @@ namespace Solitaire
             for (int index = 0; index < this.PileCount; ++index)
             {
                 CardPileBase pile = this.piles[index];
-                if (((ArrayList)pile).Count == 0)
+                if (pile.Count == 0)
                 {
                     if (CardPile.GetBounds(pile).Contains(x, y))
                     {
@@ -376,8 +371,7 @@ namespace Solitaire
                 }
                 else
                 {
-                    int hit = pile.PickRun(x, y);
-                    if (hit-- != 0)
+                    if (pile.PickRun(x, y) != 0)
                     {
                         return;
                     }
@@ -411,7 +405,7 @@ namespace Solitaire
                 CardPileBase targetPile = target.Pile;
                 bool sameSuit = target.Suit == this.SelectedCard.Suit;
                 Card moving = this.SelectedCard;
-                if (((ArrayList)targetPile).IndexOf(target) == ((ArrayList)targetPile).Count - 1) {
+                if (targetPile.IndexOf(target) == targetPile.Count - 1) {
                     if (target.Rank - 1 == this.SelectedCard.Rank || ((CardPile)this.SelectedCard.Pile).TryAttachCard(target.Rank - 1, ref moving))
                     {
                         if (moving != this.SelectedCard)
@@ -442,7 +436,7 @@ namespace Solitaire
         {
             CardPileBase source = this.SelectedCard.Pile;
             this.SelectedCard.ToggleSelection();
-            int index = ((ArrayList)source).IndexOf(this.SelectedCard);
+            int index = source.IndexOf(this.SelectedCard);
             MoveCards(source, target, index);
             if (index == 0)
             {
@@ -462,7 +456,7 @@ namespace Solitaire
             this.undoHistory.Add(this.IndexOfPile(source));
             this.undoHistory.Add(this.IndexOfPile(target));
             // Recorded after the move, so this is the selected card's index in the target pile.
-            this.undoHistory.Add(((ArrayList)target).IndexOf(this.SelectedCard));
+            this.undoHistory.Add(target.IndexOf(this.SelectedCard));
             this.SelectedCard = null;
             this.UpdateUndoButton();
         }
@@ -472,8 +466,8 @@ namespace Solitaire
             source.Painted = target.Painted = false;
             // Saved before the move so the target is reflowed and repainted from its first new
             // card.
-            int targetCount = ((ArrayList)target).Count;
-            for (int remaining = ((ArrayList)source).Count - index; remaining > 0; --remaining)
+            int targetCount = target.Count;
+            for (int remaining = source.Count - index; remaining > 0; --remaining)
             {
                 // TakeCard is called once for each card from index to the top.
                 target.TakeCard(ref source, index, true);
@@ -494,7 +488,7 @@ namespace Solitaire
             get
             {
                 ArrayList piles = base.InitialPiles;
-                ((ArrayList)piles[0])[0] = (int)104;
+                ((ArrayList)piles[0])[0] = 104;
                 return piles;
             }
         }

@@ -113,7 +113,7 @@ namespace Solitaire.Tests
         private void Lay(int index, string cards)
         {
             CardPileBase pile = Pile(index), source = new CardPileBase { Board = Board };
-            ((ArrayList)pile).Clear();
+            pile.Clear();
             foreach (string token in cards.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] parts = token.TrimStart('_').Split('.');
